@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CouponEnable : MonoBehaviour 
+{
+	void Start () 
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class DebugOnly : MonoBehaviour 
+{
+	void Start () 
+	{
+		if (!Debug.isDebugBuild)
+			gameObject.SetActive(false);
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class GameServicesButton : MonoBehaviour 
+{
+	public void OnClick() 
+	{
+		if (SocialSyncManager.instance != null)
+		{
+			SocialSyncManager.instance.ShowGameServicesUI();
+		}
+	}
+}

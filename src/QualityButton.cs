@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class QualityButton : MonoBehaviour
+{
+	public QualityButton ()
+	{
+	}
+	
+	void Awake()
+	{
+		this.gameObject.GetComponent<UIToggle>().startsActive = SavedGameState.HighQuality;
+	}
+	
+	public void OnToggle()
+	{
+		bool val = this.gameObject.GetComponent<UIToggle>().value;
+		SavedGameState.HighQuality = val;
+    }
+}

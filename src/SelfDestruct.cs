@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SelfDestruct : MonoBehaviour 
+{
+    public void destroy()
+    {
+        Destroy(gameObject);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ShopPanelCloseOnClick : MonoBehaviour {
+	
+	void OnClick()
+	{
+		ShopPanel.SetShopActive(false);
+	}
+}
