@@ -9,6 +9,7 @@ using System.Security.Cryptography.X509Certificates;
 public class BossResetManager : MonoBehaviour {
     public HttpWebRequest m_request;
     public UILabel m_lblTimeRemaining;
+    public string TimeUrl = "https://game-server.example/app/multi/time";
 
     public TimeSpan m_timeDiff = TimeSpan.FromSeconds(0);
     private bool m_testDone;
@@ -36,7 +37,7 @@ public class BossResetManager : MonoBehaviour {
             // Server time is requested only after a boss level is unlocked. Until then m_testDone
             // stays false and the countdown stays hidden.
             if (SavedGameState.BossLevelUnlocked > 0) {
-                m_request = (HttpWebRequest)WebRequest.Create("https://game-server.example/app/multi/time");
+                m_request = (HttpWebRequest)WebRequest.Create(TimeUrl);
                 System.Net.Cache.HttpRequestCachePolicy semiNoCachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
                 m_request.CachePolicy = semiNoCachePolicy;
                 // The response is handled asynchronously by FinishWebRequest, which receives this

@@ -194,7 +194,7 @@ public static class Common
     /// matched. Returns the first hit or null. When bSearchInChildren is false, go is ignored and
     /// the whole scene is searched.
     /// </summary>
-    public static GameObject Find(this GameObject go, string nameToFind, bool bSearchInChildren){
+    public static GameObject Find(this GameObject go, string nameToFind, bool bSearchInChildren = true){
 
         if (bSearchInChildren)
         {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Boomlagoon.JSON;
-using Facebook.MiniJSON;
 
 using System.IO;
 using System.Collections.Generic;

@@ -288,7 +288,7 @@ public class Game : MonoBehaviour
 
 
     // Use this for initialization
-    void Start () {
+    public void Start () {
         gameObject.name = "GameController";
         Common.Find(gameObject, "UI Root").SetActive(true);
 

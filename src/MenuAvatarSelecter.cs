@@ -57,6 +57,8 @@ public class MenuAvatarSelecter : UnityEngine.MonoBehaviour
     
     public void Notify()
     {
+        if (SavedGameState.FairyIsUnlocked(this.SelectedAvatar.WhoAmI))
+            SavedGameState.LastSelectedFairy = this.SelectedAvatar.WhoAmI;
         if (this.SelectedAvatarEvent != null)
         {
             WinxFairy curFairy = this.SelectedAvatar.WhoAmI;

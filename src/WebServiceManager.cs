@@ -13,6 +13,8 @@ public class WebServiceManager : MonoBehaviour {
 	[HideInInspector]
 	public static WebServiceManager instance;
 
+	public string ServerUrl = "https://multi.example";
+
 	public System.Action GotSettingsEvent;
 
 	public Action<CouponValue> CouponCodeEvent;
@@ -40,7 +42,7 @@ public class WebServiceManager : MonoBehaviour {
 			WebServiceManager.instance = this;
 			DontDestroyOnLoad(gameObject);
 			webService = new WebServices(
-                "https://multi.example",
+                ServerUrl,
                 "abyss");
 		}
 		else {

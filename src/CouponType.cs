@@ -1,0 +1,8 @@
+public enum CouponType
+{
+	UNKNOWN,
+	INVALID,
+	ALREADY_USED,
+	GEMS,
+	CHEAT
+}

@@ -1,0 +1,4 @@
+public enum ExperimentalOption
+{
+	None = 0
+}

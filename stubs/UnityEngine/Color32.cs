@@ -1,0 +1,34 @@
+// Stand-in for UnityEngine.Color32, a colour of four bytes, written from the game's calls.
+namespace UnityEngine
+{
+    public struct Color32
+    {
+        public byte r;
+        public byte g;
+        public byte b;
+        public byte a;
+
+        public Color32(byte r, byte g, byte b, byte a)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        static byte Byte(float f)
+        {
+            return (byte)Mathf.RoundToInt(Mathf.Clamp01(f) * 255f);
+        }
+
+        public static implicit operator Color32(Color c)
+        {
+            return new Color32(Byte(c.r), Byte(c.g), Byte(c.b), Byte(c.a));
+        }
+
+        public static implicit operator Color(Color32 c)
+        {
+            return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+        }
+    }
+}
