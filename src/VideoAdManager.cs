@@ -117,6 +117,8 @@ public class VideoAdManager : MonoBehaviour
 			#else
 			string AppStore = "google";
 			#endif
+			#else
+			string AppStore = "none";
 			#endif
 
 			AdColony.Configure (

@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts as a first start of the game: an empty scene, no saved preferences (in a file
+/// of its own), a fresh save state, and plays Unity's part through Engine.
+/// </summary>
+public abstract class TestHost : IDisposable
+{
+    protected readonly string m_prefsFile = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".json");
+
+    protected TestHost()
+    {
+        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", m_prefsFile);
+        Engine.Reset();
+        Restart();
+        CheatManager.Clear();
+    }
+
+    /// <summary>Forgets what is in memory and reads the saved preferences again, as a new start does.</summary>
+    protected static void Restart()
+    {
+        PlayerPrefs.Reload();
+        SavedGameState.Load();
+        AudioManager.LoadSettings();
+    }
+
+    /// <summary>Runs frames until the condition holds (for web replies), at most for the given seconds.</summary>
+    protected static void StepUntil(Func<bool> condition, double seconds = 10)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        while (!condition() && DateTime.Now < end)
+        {
+            Engine.Step();
+            System.Threading.Thread.Sleep(5);
+        }
+    }
+
+    public virtual void Dispose()
+    {
+        Engine.Reset();
+        File.Delete(m_prefsFile);
+    }
+}
