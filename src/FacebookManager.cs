@@ -217,6 +217,7 @@ public class FacebookManager : MonoBehaviour {
 		{
 			Common.logDebug("Error Response:" + result.Error);
 			CallFBLogout();
+			return;
 		}
 		else if (!String.IsNullOrEmpty(result.Text))
 		{
@@ -326,8 +327,10 @@ public class FacebookManager : MonoBehaviour {
 	
 	public void postScore(int score)
 	{
-		// Updates the local copy at once so the map shows it without fetching again; the player's
-		// profile must already be loaded.
+		// Updates the local copy at once so the map shows it without fetching again; without the
+		// player's profile (no login) there is nothing to post.
+		if (m_playersProfile == null)
+			return;
 		m_playersProfile.MaxLevel = score;
 		WebServiceManager.instance.PostScore(null, "abysslevel", m_playersProfile.FacebookID, score);
 	}

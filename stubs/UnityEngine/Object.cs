@@ -217,7 +217,7 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() where T : Component
         {
-            return GetComponentsInChildren<T>(false).FirstOrDefault();
+            return GetComponentsInChildren<T>(false).FirstOrDefault() ?? (m_placeholder ? GetComponent<T>() : null);
         }
 
         public T[] GetComponentsInChildren<T>()

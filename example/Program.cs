@@ -1,0 +1,68 @@
+// The start: a console host that plays Unity's part for the game's scripts. It builds the few
+// scene objects the game's own code walks to (the prefab and scene are not shipped), registers
+// the scenes, runs frames, presses the buttons and keys a player would, and prints what the game
+// shows. Usage: dotnet run --project example -- [level number, default: the saved choice]
+using System;
+using System.Linq;
+using UnityEngine;
+
+static class Program
+{
+    static Game s_game;
+
+    static int Main(string[] args)
+    {
+        int level = args.Length > 0 ? int.Parse(args[0]) : -1;
+        Engine.RegisterScene("Game", () => s_game = GameScene.Build(level));
+        Engine.RegisterScene("LevelMap", () => { });
+        Engine.RegisterScene("MainMenu", () => { });
+        Application.LoadLevel("Game");
+
+        string shown = "";
+        for (int frame = 0; frame < 30 * 120 && Application.loadedLevelName == "Game"; frame++)
+        {
+            Engine.Step();
+            GameScene.Touch();
+            Game.GameMode mode = s_game.CurrentGameMode;
+            if (s_game.CurrentLoadingPhase == Game.LoadingPhase.Complete && mode == Game.GameMode.ChallengeScreen && shown != "challenges")
+            {
+                shown = "challenges";
+                Console.WriteLine("Level " + GameScene.Label("Pause Menu/imgChallengeBackground/lblLevelName"));
+                for (int i = 0; i < 3; i++)
+                {
+                    Console.WriteLine("  challenge " + (i + 1) + ": " + GameScene.Label("Pause Menu/imgChallengeBackground/imgStarsBackground/lblStar" + i + "Container/lblStar" + i).Replace("\n", " ").Trim());
+                }
+                GameScene.Click("Pause Menu/imgRewardPanel/btnPlay");
+                Console.WriteLine("Play pressed");
+            }
+            else if (mode == Game.GameMode.Normal)
+            {
+                // Steer as a player would: swipe up when the tutorial asks.
+                if (GameScene.UI("TutorialManager/TutorialPopup").activeSelf)
+                {
+                    Input.PressKey("w");
+                    Console.WriteLine("  tutorial: " + GameScene.Label("TutorialManager/TutorialPopup/PopupTitle") + " - swiped up");
+                }
+                if (frame % 60 == 0)
+                {
+                    Console.WriteLine(string.Format("  {0,5:F1}s  gems {1}  lives {2}  clock {3}", Time.time, GameScene.Label("HUD/imgGemsBack/lblGems"), GameScene.Lives(), GameScene.Label("HUD/imgClock/lblClock")));
+                }
+            }
+            else if (mode == Game.GameMode.Tally && shown != "tally")
+            {
+                shown = "tally";
+                Engine.Step(60);
+                Console.WriteLine("Tally: " + GameScene.Label("Pause Menu/imgChallengeBackground/lblLevelName"));
+                bool[] stars = SavedGameState.GetStarsForLevel(s_game.m_levelNo.ToString());
+                Console.WriteLine("  stars earned: " + stars.Count(s => s) + " (" + string.Join(" ", stars.Select(s => s ? "*" : "-")) + ")");
+                Console.WriteLine("  gems this run: " + GameScene.Label("Pause Menu/imgRewardPanel/imgGemNew/lblGemsNew"));
+                Console.WriteLine("  balance: " + SavedGameState.Balance);
+                Console.WriteLine("  highest level reached: " + SavedGameState.HighestLevelIndex);
+                return 0;
+            }
+        }
+        Console.WriteLine("The run did not reach the tally (mode " + s_game.CurrentGameMode + ")");
+        return 1;
+    }
+
+}

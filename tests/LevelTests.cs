@@ -1,0 +1,73 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class LevelTests : TestHost
+{
+    Game m_game;
+
+    void Load(int level)
+    {
+        Engine.RegisterScene("Game", () => m_game = GameScene.Build(level));
+        Application.LoadLevel("Game");
+        Engine.Step(6);
+    }
+
+    void Run(System.Func<bool> until, int frames = 30 * 60)
+    {
+        for (int i = 0; i < frames && !until(); i++)
+        {
+            Engine.Step();
+            GameScene.Touch();
+        }
+    }
+
+    [Fact]
+    public void PlayingALevelEarnsItsStarsAndGems()
+    {
+        SavedGameState.Tutorials = "1";
+        Load(111);
+        Assert.Equal(Game.GameMode.ChallengeScreen, m_game.CurrentGameMode);
+        Assert.Equal("Collect 3 gems", GameScene.Label("Pause Menu/imgChallengeBackground/imgStarsBackground/lblStar1Container/lblStar1").Replace("\n", " ").Trim());
+
+        GameScene.Click("Pause Menu/imgRewardPanel/btnPlay");
+        Assert.Equal(Game.GameMode.Normal, m_game.CurrentGameMode);
+        Run(() => m_game.CurrentGameMode == Game.GameMode.Tally);
+
+        Assert.Equal(Game.GameMode.Tally, m_game.CurrentGameMode);
+        Assert.Equal(new bool[] { true, true, true }, SavedGameState.GetStarsForLevel("111"));
+        Assert.Equal(3, SavedGameState.Balance);
+        Assert.Equal(1, SavedGameState.HighestLevelIndex);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void KeysMoveTheFairyBetweenLanes()
+    {
+        SavedGameState.Tutorials = "1";
+        Load(111);
+        GameScene.Click("Pause Menu/imgRewardPanel/btnPlay");
+        Run(() => m_game.CurrentProgress > 101, 30 * 10);
+        GameObject character = GameObject.Find("GameController/CharacterPlane/CharacterRoot");
+        float middle = character.transform.localPosition.x;
+        Input.PressKey("d");
+        Engine.Step(30);
+        Assert.True(System.Math.Abs(character.transform.localPosition.x - middle) > 2.0f);
+    }
+
+    [Fact]
+    public void ASavedLevelLoadsBackAsTheSameCourse()
+    {
+        Level level = new Level(901, "saved");
+        level.loadJSON(Boomlagoon.JSON.JSONObject.Parse(Resources.Load<TextAsset>("levels/level112").text), null);
+        level.save();
+        Engine.Reset();
+
+        Level loaded = new Level(901, "loaded");
+        loaded.loadJSON(Boomlagoon.JSON.JSONObject.Parse(Resources.Load<TextAsset>("levels/level901").text), null);
+        System.IO.File.Delete(Application.dataPath + "/Resources/levels/level901.txt");
+
+        Assert.Equal(level.getJSON().ToString(), loaded.getJSON().ToString());
+        Assert.Equal(5, loaded.Paths[0].Sections.Count);
+    }
+}
