@@ -16,5 +16,6 @@ public class ParticleAxisAdjuster : MonoBehaviour {
         	// Every particle read this frame gets the up axis.
         	ps[i].axisOfRotation = Vector3.up;
 		}
+		particleSystem.SetParticles( ps, numParticlesAlive );
 	}
 }

@@ -61,6 +61,7 @@ public class SlideInHorizontal : MonoBehaviour
         posTween.enabled = false;
         posTween.delay = Delay;
         posTween.duration = Duration;
+        posTween.method = Method;
         
         initialised = true;
     }

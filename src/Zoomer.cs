@@ -74,11 +74,15 @@ public class Zoomer : MonoBehaviour
 	{
 		if (pinching)
 		{
-			// Any touch count other than two ends the pinch; a new two-finger touch starts over
-			// from the current zoom.
+			// The pinch ends when neither two fingers nor the zoom mouse button hold it; a new one
+			// starts over from the current zoom.
 			if (Input.touchCount == 2)
 			{
 				PinchZoom();
+			}
+			else if (Input.GetMouseButton(ZoomMouseButton))
+			{
+				MouseZoom();
 			}
 			else
 			{
@@ -89,7 +93,14 @@ public class Zoomer : MonoBehaviour
 		{
 			if (Input.touchCount == 2)
 				BeginPinching();
+			else if (Input.GetMouseButtonDown(ZoomMouseButton))
+				BeginPinchingWithMouse();
 		}
+		
+		if (Input.GetKeyDown(ZoomInKey))
+			ZoomIn();
+		if (Input.GetKeyDown(ZoomOutKey))
+			ZoomOut();
 		
 		// While the tween runs, recentre every frame so the content follows the changing scale.
 		if (tweener.tweenFactor < 0.99f)

@@ -70,4 +70,33 @@ public class LevelTests : TestHost
         Assert.Equal(level.getJSON().ToString(), loaded.getJSON().ToString());
         Assert.Equal(5, loaded.Paths[0].Sections.Count);
     }
+
+    [Fact]
+    public void TheDebugMenuStartsAChosenLevelAndBackShowsTheListAgain()
+    {
+        GameObject prefab = Resources.Load<GameObject>("Prefabs/GameController");
+        foreach (string child in new string[] { "UI Root", "highlightSpell1", "highlightSpell2", "highlightSpell3" })
+        {
+            new GameObject(child).transform.parent = prefab.transform;
+        }
+        GameObject camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.transform.parent = new GameObject("cameraMountGame").transform;
+        new GameObject("Debug Menu").AddComponent<Controller>();
+        Engine.Step();
+        Assert.Equal(new string[] { "First steps", "Bends and pickups", "Creatures", "Boss" }, GUILayout.Buttons);
+
+        GUILayout.Clicks.Add("Creatures");
+        Engine.Step(8);
+        Game game = GameObject.Find("GameController").GetComponent<Game>();
+        Assert.Equal(113, game.m_levelNo);
+        Assert.Equal(Game.GameMode.ChallengeScreen, game.CurrentGameMode);
+        Assert.Empty(GUILayout.Buttons);
+
+        GameObject.Find("GameController/UI Root/btnBack").SendMessage("OnClick");
+        Engine.Step(2);
+        Assert.Equal(4, GUILayout.Buttons.Count);
+        Assert.Empty(Engine.Errors);
+    }
 }
