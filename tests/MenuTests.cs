@@ -208,7 +208,7 @@ public class MenuTests : TestHost
         button.LanguageOrder = new string[0];
         Engine.Step();
         Click(button);
-        Assert.Equal("French", Localization.language);
+        Assert.Equal("fr", Localization.language);
         Assert.Equal("Fée des vagues", m.Card.TitleLabel.text);
 
         Engine.Reset();
@@ -220,13 +220,13 @@ public class MenuTests : TestHost
     public void TheLanguagesCheatOffersEveryLanguage()
     {
         ToggleLanguageButton button = new GameObject("Language").AddComponent<ToggleLanguageButton>();
-        button.LanguageOrder = new[] { "English" };
+        button.LanguageOrder = new[] { "en" };
         Engine.Step();
         Click(button);
-        Assert.Equal("English", Localization.language);
+        Assert.Equal("en", Localization.language);
         CheatManager.Toggle(Cheat.LANGUAGES);
         Click(button);
-        Assert.Equal("French", Localization.language);
+        Assert.Equal("fr", Localization.language);
     }
 
     [Fact]

@@ -121,9 +121,9 @@ public class WebTests : TestHost
     [Fact]
     public void SettingsComeFromTheServerForTheCurrentLanguage()
     {
-        m_server.SetSettings("English", new Dictionary<string, string> { { "motd", "Hello" } });
-        m_server.SetSettings("French", new Dictionary<string, string> { { "motd", "Bonjour" } });
-        Localization.language = "French";
+        m_server.SetSettings("en", new Dictionary<string, string> { { "motd", "Hello" } });
+        m_server.SetSettings("fr", new Dictionary<string, string> { { "motd", "Bonjour" } });
+        Localization.language = "fr";
         WebServiceManager manager = StartManager();
         int events = 0;
         manager.GotSettingsEvent += () => events++;
@@ -132,7 +132,7 @@ public class WebTests : TestHost
         StepUntil(() => manager.SettingsAvailable);
         Assert.Equal("Bonjour", manager.GetSetting("motd", "none"));
         Assert.Equal("default", manager.GetSetting("other", "default"));
-        Assert.Equal("French", manager.SettingsLanguage);
+        Assert.Equal("fr", manager.SettingsLanguage);
         Assert.Equal(1, events);
     }
 
