@@ -107,10 +107,6 @@ internal float SpellCharge {
             StartBattlePhase(newPhase);
         }
 
-        if (m_currentBattlePhase == BattlePhase.PostBossBattleBossDead) {
-            m_currentPhaseLength = 0;
-        }
-
         if (m_currentBattlePhase == BattlePhase.End) {
             return true;
         }

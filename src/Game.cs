@@ -1015,6 +1015,7 @@ public class Game : MonoBehaviour
         m_revived = 0;
         m_timeFreezeTimer = 0.0f;
         m_collisionRecoveryTimer = 0.0f;
+        m_invertControlsTimer = 0.0f;
 
         // The countdown is 4 s of pre-game flythrough before control begins.
         m_preGameTimer = 4.0f;//keep simple number for level generation
@@ -2087,8 +2088,9 @@ public class Game : MonoBehaviour
             }
             if (m_bossInLevel && m_killedBoss)
             {
-                // The achievements read the boss level before it is incremented below.
-                if (SavedGameState.BossLevel == 1)
+                // The achievements read the boss level before it is incremented below; it counts
+                // from 0, so the first win is at 0 and the tenth at 9.
+                if (SavedGameState.BossLevel == 0)
                 {
                     SocialSyncManager.instance.AddToAchievement(Achievement.Boss_1,1, 1);
                 } 
@@ -3330,7 +3332,6 @@ public class Game : MonoBehaviour
 
     public void btnNoRevivePressed()
     {
-        sendAnalytics();
         postGameUpdate();
     }
 
