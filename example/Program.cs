@@ -1,7 +1,9 @@
 // The start: a console host that plays Unity's part for the game's scripts. It builds the few
-// scene objects the game's own code walks to (the prefab and scene are not shipped), registers
+// scene objects the game's own code walks to (the prefab and scenes are not shipped), registers
 // the scenes, runs frames, presses the buttons and keys a player would, and prints what the game
-// shows. Usage: dotnet run --project example -- [level number, default: the saved choice]
+// shows. Usage:
+//   dotnet run --project example -- [level]    plays a level (default: the saved choice)
+//   dotnet run --project example -- map level  starts on the level map and picks that level
 using System;
 using System.Linq;
 using UnityEngine;
@@ -9,15 +11,61 @@ using UnityEngine;
 static class Program
 {
     static Game s_game;
+    static LevelMapManager s_map;
 
     static int Main(string[] args)
     {
-        int level = args.Length > 0 ? int.Parse(args[0]) : -1;
-        Engine.RegisterScene("Game", () => s_game = GameScene.Build(level));
-        Engine.RegisterScene("LevelMap", () => { });
+        bool fromMap = args.Length > 0 && args[0] == "map";
+        int level = args.Length > (fromMap ? 1 : 0) ? int.Parse(args[fromMap ? 1 : 0]) : -1;
+        Engine.RegisterScene("Game", () => s_game = GameScene.Build(fromMap ? -1 : level));
+        Engine.RegisterScene("LevelMap", () => s_map = MapScene.Build());
         Engine.RegisterScene("MainMenu", () => { });
-        Application.LoadLevel("Game");
 
+        if (!fromMap)
+        {
+            Application.LoadLevel("Game");
+            return Play() ? 0 : 1;
+        }
+        Application.LoadLevel("LevelMap");
+        Engine.Step(2);
+        ShowMap();
+        LevelMarker marker = s_map.Markers.FirstOrDefault(m => m.MapEntry.LevelId == level.ToString());
+        if (marker == null)
+        {
+            Console.WriteLine("Level " + level + " is not on the map");
+            return 1;
+        }
+        Console.WriteLine("Clicking the marker of level " + level);
+        marker.SendMessage("OnClick");
+        if (Application.loadedLevelName != "Game")
+        {
+            Console.WriteLine("The level is locked");
+            return 1;
+        }
+        if (!Play())
+        {
+            return 1;
+        }
+        GameScene.Click("Pause Menu/imgRewardPanel/btnBack");
+        Engine.Step(2);
+        Console.WriteLine("Back on the " + Application.loadedLevelName);
+        ShowMap();
+        return 0;
+    }
+
+    static void ShowMap()
+    {
+        foreach (LevelMarker marker in s_map.Markers)
+        {
+            Console.WriteLine(string.Format("  marker {0} (level {1}): {2}, stars {3}", marker.LevelNum, marker.MapEntry.LevelId,
+                marker.transform.Find("Lock").gameObject.activeSelf ? "locked" : "open",
+                Enumerable.Range(0, 3).Count(i => marker.transform.Find("Star" + i).gameObject.activeSelf)));
+        }
+    }
+
+    /// <summary>Plays the loaded level to its tally as a player would.</summary>
+    static bool Play()
+    {
         string shown = "";
         for (int frame = 0; frame < 30 * 120 && Application.loadedLevelName == "Game"; frame++)
         {
@@ -58,11 +106,10 @@ static class Program
                 Console.WriteLine("  gems this run: " + GameScene.Label("Pause Menu/imgRewardPanel/imgGemNew/lblGemsNew"));
                 Console.WriteLine("  balance: " + SavedGameState.Balance);
                 Console.WriteLine("  highest level reached: " + SavedGameState.HighestLevelIndex);
-                return 0;
+                return true;
             }
         }
         Console.WriteLine("The run did not reach the tally (mode " + s_game.CurrentGameMode + ")");
-        return 1;
+        return false;
     }
-
 }

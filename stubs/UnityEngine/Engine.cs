@@ -413,7 +413,7 @@ namespace UnityEngine
             GameObject copy = CopyTree(original, parent, map);
             copy.name = original.name + "(Clone)";
             foreach (KeyValuePair<Object, Object> pair in map)
-                if (pair.Key is Component)
+                if (pair.Key is Component && !(pair.Key is Transform))
                     CopyFields((Component)pair.Key, (Component)pair.Value, map);
             if (copy.activeInHierarchy)
                 Activate(copy, true);
@@ -463,6 +463,8 @@ namespace UnityEngine
                     Object mapped;
                     if (value is Object && map.TryGetValue((Object)value, out mapped))
                         value = mapped;
+                    else if ((value is IList || value is IDictionary) && !(value is Array))
+                        value = Activator.CreateInstance(value.GetType(), value);
                     else if (value is Array && typeof(Object).IsAssignableFrom(value.GetType().GetElementType()))
                     {
                         Array array = (Array)((Array)value).Clone();
