@@ -19,6 +19,16 @@ public static class GameScene
         camera.AddComponent<Camera>();
         camera.transform.parent = mount.transform;
 
+        // The pre-game flythrough: its controller, then the points its curve passes.
+        Transform flythrough = GameObject.Find("BezierStart/FlythroughController").transform;
+        flythrough.position = new Vector3(0.0f, 30.0f, -40.0f);
+        foreach (Vector3 point in new Vector3[] { new Vector3(20.0f, 20.0f, 0.0f), new Vector3(0.0f, 14.0f, 40.0f) })
+        {
+            GameObject control = new GameObject("Point");
+            control.transform.parent = flythrough.parent;
+            control.transform.position = point;
+        }
+
         // The end piece holds the portal the game looks for when the fairy reaches it, and the
         // objects on the course hold a trigger collider on their prefab root.
         foreach (SectionTemplate template in Common.SectionTemplatesManager.m_sectionTemplates)

@@ -32,6 +32,12 @@ public class LevelTests : TestHost
 
         GameScene.Click("Pause Menu/imgRewardPanel/btnPlay");
         Assert.Equal(Game.GameMode.Normal, m_game.CurrentGameMode);
+        // The camera flies in along the flythrough during the countdown.
+        Transform mount = GameObject.Find("BezierStart/FlythroughController/cameraMountStart").transform;
+        Vector3 start = mount.position;
+        Engine.Step(60);
+        Assert.True((mount.position - start).magnitude > 10.0f);
+        Assert.True(GameScene.UI("HUD/imgClock").activeSelf);
         Run(() => m_game.CurrentGameMode == Game.GameMode.Tally);
 
         Assert.Equal(Game.GameMode.Tally, m_game.CurrentGameMode);
@@ -42,7 +48,7 @@ public class LevelTests : TestHost
     }
 
     [Fact]
-    public void KeysMoveTheFairyBetweenLanes()
+    public void KeysAndSwipesMoveTheFairyBetweenLanes()
     {
         SavedGameState.Tutorials = "1";
         Load(111);
@@ -53,6 +59,16 @@ public class LevelTests : TestHost
         Input.PressKey("d");
         Engine.Step(30);
         Assert.True(System.Math.Abs(character.transform.localPosition.x - middle) > 2.0f);
+
+        // A mouse swipe to the left, longer than a twelfth of the screen height, comes back.
+        Input.mousePosition = new Vector3(500, 300, 0);
+        Input.SetMouseButton(0, true);
+        Engine.Step();
+        Input.mousePosition = new Vector3(380, 300, 0);
+        Engine.Step();
+        Input.SetMouseButton(0, false);
+        Engine.Step(30);
+        Assert.True(System.Math.Abs(character.transform.localPosition.x - middle) < 0.1f);
     }
 
     [Fact]
