@@ -51,7 +51,10 @@ public static class GameScene
 
         GameObject controller = new GameObject("GameController");
         controller.SetActive(false);
-        new GameObject("UI Root").transform.parent = controller.transform;
+        // NGUI's UIRoot scales the UI so that the screen is 2 units high.
+        GameObject uiRoot = new GameObject("UI Root");
+        uiRoot.transform.parent = controller.transform;
+        uiRoot.transform.localScale = Vector3.one * (2.0f / Screen.height);
         for (int i = 1; i <= 3; i++)
         {
             new GameObject("highlightSpell" + i).transform.parent = controller.transform;
@@ -74,21 +77,32 @@ public static class GameScene
         Wire("Pause Menu/imgRewardPanel/btnPlay", "btnPlayPressed");
         Wire("Pause Menu/imgRewardPanel/btnBack", "btnBackPressed");
         Wire("Pause Menu/imgRewardPanel/btnRestart", "btnRestartPressed");
+        Wire("Pause Menu/imgRewardPanel/btnMainMenu", "btnMainMenuPressed");
         Wire("HUD/imgGemsBack/btnPause", "btnPausePressed");
         return s_game;
     }
 
-    /// <summary>The physics engine's part: the fairy touches what it swims into.</summary>
+    /// <summary>
+    /// The physics engine's part: the fairy gets a trigger message for each collider it comes
+    /// within reach of, once until it has left it again.
+    /// </summary>
     public static void Touch()
     {
         GameObject character = GameObject.Find("GameController/CharacterPlane/CharacterRoot");
+        HashSet<Collider> inReach = new HashSet<Collider>();
         foreach (Collider other in GameObject.Find("GameController/track").GetComponentsInChildren<Collider>())
         {
-            if (other.enabled && (other.transform.position - character.transform.position).magnitude < 1.5f && s_touched.Add(other))
+            if (other.enabled && (other.transform.position - character.transform.position).magnitude < 1.5f)
             {
-                character.SendMessage("OnTriggerEnter", other);
+                inReach.Add(other);
+                if (!s_touched.Contains(other))
+                {
+                    character.SendMessage("OnTriggerEnter", other);
+                }
             }
         }
+        s_touched.Clear();
+        s_touched.UnionWith(inReach);
     }
 
     public static GameObject UI(string path)

@@ -50,6 +50,12 @@ public class LevelMapManager : MonoBehaviour
             m_markers.Add(marker);
             number++;
         }
+
+        // Facebook only refreshes on its first scores, so a map opened later puts them on itself.
+        if (WebServiceManager.instance != null && WebServiceManager.instance.GetComponent<FacebookManager>() != null)
+        {
+            RefreshPortraits();
+        }
     }
 
     /// <summary>
