@@ -282,7 +282,8 @@ public class InteractiveObject
 			m_audioSource = null;
 		}
 		
-		m_dead = false;
+		m_dead = m_collided = false;
+		m_hitpoints = m_interactiveObjectTemplate.HitPoints;
 	}
 	
 	public void playSound(string soundName)

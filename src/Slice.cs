@@ -276,7 +276,7 @@ public class Slice {
     internal bool hit(int slotNo) {
         bool hitObject = m_interactiveObjects[slotNo].hit();
         if (hitObject) {
-            m_blockGrid[slotNo] = 0;
+            m_blockGrid[m_interactiveObjects[slotNo].ActiveSlot] = 0;
             return true;
         }
         return false;
@@ -381,7 +381,7 @@ public class Slice {
     /// Piranha or Rock; otherwise null.
     /// </summary>
     internal InteractiveObject findTarget(int playerSlot) {
-        int target = playerSlot;
+        int target = Array.FindIndex(m_interactiveObjects, io => io != null && io.ActiveSlot == playerSlot);
         if (m_blockGrid[playerSlot] == 0) {
             return null;
         } else if (m_blockGrid[playerSlot] < 0) {
