@@ -93,8 +93,13 @@ static class Program
                 }
                 if (frame % 60 == 0)
                 {
-                    Console.WriteLine(string.Format("  {0,5:F1}s  gems {1}  lives {2}  clock {3}", Time.time, GameScene.Label("HUD/imgGemsBack/lblGems"), GameScene.Lives(), GameScene.Label("HUD/imgClock/lblClock")));
+                    Console.WriteLine(string.Format("  {0,5:F1}s  gems {1}  extra lives {2}  clock {3}", Time.time, GameScene.Label("HUD/imgGemsBack/lblGems"), GameScene.Lives(), GameScene.Label("HUD/imgClock/lblClock")));
                 }
+            }
+            else if (mode == Game.GameMode.Reviving && GameScene.UI("pnlRevive").activeSelf)
+            {
+                Console.WriteLine("  out of lives: revive costs " + GameScene.Label("pnlRevive/imgBackground/lblReviveCost") + " gems, declined");
+                s_game.SendMessage("btnNoRevivePressed");
             }
             else if (mode == Game.GameMode.Tally && shown != "tally")
             {
