@@ -265,7 +265,10 @@ public class MenuTests : TestHost
         Assert.True(Shown<CheckFairyPack>().activeSelf);
         SavedGameState.FullVersion = false;
         Assert.False(Shown<CheckFairyPack>().activeSelf);
+        GameObject fullOnly = Shown<FullOnly>();
+        Assert.False(fullOnly.activeSelf);
         SavedGameState.FullVersion = true;
+        Assert.True(fullOnly.activeSelf);
 
         SavedGameState.AddCurrency(1234, true);
         Assert.Equal("001234", gems.text);
