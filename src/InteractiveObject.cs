@@ -284,6 +284,8 @@ public class InteractiveObject
 		
 		m_dead = m_collided = false;
 		m_hitpoints = m_interactiveObjectTemplate.HitPoints;
+		m_activeChunk = m_nextChunk = null;
+		m_lastUpdate = m_lastPC = 0f;
 	}
 	
 	public void playSound(string soundName)

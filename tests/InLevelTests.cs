@@ -251,6 +251,22 @@ public class InLevelTests : TestHost
     }
 
     [Fact]
+    public void ACreatureMovingFromTheStartIsTargetedInItsNewLaneAfterARestart()
+    {
+        Save.BuySpell(1, 0);
+        Load(924);
+        GameObject highlight = GameObject.Find("GameController/highlightSpell2");
+        for (int run = 0; run < 2; run++)
+        {
+            Play();
+            Engine.Step(35);
+            Assert.True(highlight.activeSelf);
+            GameScene.Click(Pause);
+            GameScene.Click(Reward + "btnRestart");
+        }
+    }
+
+    [Fact]
     public void SpellsKillTheCreatureAheadEvenAfterItChangesLaneAndCountForTheirChallenges()
     {
         foreach (int spell in new[] { 0, 0, 1, 1 })
