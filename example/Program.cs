@@ -21,6 +21,27 @@ static class Program
         Engine.RegisterScene("LevelMap", () => s_map = MapScene.Build());
         Engine.RegisterScene("MainMenu", () => { });
 
+        // The main menu leaves the game's web client behind for every later scene; it talks to
+        // the server stand-in on this machine.
+        GameServer.GameServer server = new GameServer.GameServer();
+        server.Start();
+        GameObject web = new GameObject("WebServiceManager");
+        web.SetActive(false);
+        web.AddComponent<WebServiceManager>().ServerUrl = server.Url;
+        web.SetActive(true);
+        try
+        {
+            return Run(fromMap, level);
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    static int Run(bool fromMap, int level)
+    {
+
         if (!fromMap)
         {
             Application.LoadLevel("Game");
