@@ -110,12 +110,6 @@ namespace UnityEngine
             set { m_materials = value; }
         }
 
-        public Material[] sharedMaterials
-        {
-            get { return m_materials; }
-            set { m_materials = value; }
-        }
-
         public Bounds bounds
         {
             get { return new Bounds(transform.position, transform.lossyScale); }
@@ -141,14 +135,8 @@ namespace UnityEngine
     {
     }
 
-    public class SphereCollider : Collider
-    {
-    }
-
     public class Rigidbody : Component
     {
-        public bool isKinematic;
-
         public Vector3 position
         {
             get { return transform.position; }
@@ -197,7 +185,6 @@ namespace UnityEngine
         public AudioClip clip;
         public bool loop;
         public bool playOnAwake = true;
-        public float volume = 1f;
         public float dopplerLevel = 1f;
         public AudioRolloffMode rolloffMode;
         bool m_playing;
@@ -283,12 +270,6 @@ namespace UnityEngine
             m_particles = new Particle[size];
             Array.Copy(particles, m_particles, size);
         }
-    }
-
-    public class Light : Behaviour
-    {
-        public Color color = Color.white;
-        public float intensity = 1f;
     }
 
     public class Camera : Behaviour

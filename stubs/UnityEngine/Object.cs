@@ -308,8 +308,6 @@ namespace UnityEngine
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public Camera camera { get { return GetComponent<Camera>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Light light { get { return GetComponent<Light>(); } }
 
         public static GameObject Find(string name)
         {
@@ -325,11 +323,6 @@ namespace UnityEngine
                 found.tag = tag;
             }
             return found;
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return FindWithTag(tag);
         }
     }
 
@@ -384,8 +377,6 @@ namespace UnityEngine
         public Rigidbody rigidbody { get { return m_gameObject.rigidbody; } }
         public Camera camera { get { return m_gameObject.camera; } }
         public ParticleSystem particleSystem { get { return m_gameObject.particleSystem; } }
-        public AudioSource audio { get { return m_gameObject.audio; } }
-        public Light light { get { return m_gameObject.light; } }
     }
 
     public class Behaviour : Component
@@ -411,8 +402,6 @@ namespace UnityEngine
         internal bool m_awoken;
         internal bool m_started;
 
-        public bool useGUILayout = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             return Engine.StartCoroutine(this, routine);
@@ -421,16 +410,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName)
         {
             return Engine.StartCoroutine(this, (IEnumerator)Engine.Call(this, methodName));
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Engine.s_coroutines.RemoveAll(c => c.m_owner == this && c.m_root == routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            Engine.s_coroutines.RemoveAll(c => c.m_owner == this);
         }
 
         public void Invoke(string methodName, float time)
@@ -446,16 +425,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName)
         {
             Engine.s_invokes.RemoveAll(p => p.m_owner == this && p.m_method == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return Engine.s_invokes.Any(p => p.m_owner == this && p.m_method == methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 
@@ -478,11 +447,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)]
     public class HideInInspector : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class SerializeField : Attribute
     {
     }
 }

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform m_parent;
@@ -106,14 +104,6 @@ namespace UnityEngine
             return Find(name);
         }
 
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t.m_parent)
-                if (t == other)
-                    return true;
-            return false;
-        }
-
         public Vector3 localPosition
         {
             get { return m_localPosition; }
@@ -194,26 +184,6 @@ namespace UnityEngine
             Vector3 s = lossyScale;
             Vector3 p = Quaternion.Inverse(rotation) * (world - position);
             return new Vector3(Div(p.x, s.x), Div(p.y, s.y), Div(p.z, s.z));
-        }
-
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            position += rotation * translation;
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.World ? translation : rotation * translation;
-        }
-
-        public void Rotate(Vector3 eulerAngles)
-        {
-            localRotation = localRotation * Quaternion.Euler(eulerAngles);
         }
 
         public void LookAt(Vector3 worldPosition)
