@@ -183,7 +183,6 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool loop;
         public bool playOnAwake = true;
         public float dopplerLevel = 1f;
         public AudioRolloffMode rolloffMode;
