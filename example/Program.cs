@@ -88,9 +88,13 @@ static class Program
     static bool Play()
     {
         string shown = "";
-        for (int frame = 0; frame < 30 * 120 && Application.loadedLevelName == "Game"; frame++)
+        for (int frame = 0; frame < 30 * 300 && Application.loadedLevelName == "Game"; frame++)
         {
             Engine.Step();
+            if (Application.loadedLevelName != "Game")
+            {
+                break;
+            }
             GameScene.Touch();
             Game.GameMode mode = s_game.CurrentGameMode;
             if (s_game.CurrentLoadingPhase == Game.LoadingPhase.Complete && mode == Game.GameMode.ChallengeScreen && shown != "challenges")
@@ -134,6 +138,12 @@ static class Program
                 Console.WriteLine("  highest level reached: " + SavedGameState.HighestLevelIndex);
                 return true;
             }
+        }
+        if (Application.loadedLevelName != "Game")
+        {
+            // A boss level has no tally: it goes straight back to the map.
+            Console.WriteLine("The level went back to the " + Application.loadedLevelName + ": boss level " + (SavedGameState.BossLevel + 1) + ", tokens " + SavedGameState.BossTokens + ", balance " + SavedGameState.Balance);
+            return true;
         }
         Console.WriteLine("The run did not reach the tally (mode " + s_game.CurrentGameMode + ")");
         return false;
