@@ -160,40 +160,12 @@ public class MapTests : TestHost
         Assert.Equal("LevelMap", Application.loadedLevelName);
     }
 
-    static HttpListener PictureServer(out string url)
-    {
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
-        HttpListener listener = new HttpListener();
-        listener.Prefixes.Add(url);
-        listener.Start();
-        new Thread(() =>
-        {
-            try
-            {
-                while (true)
-                {
-                    HttpListenerResponse response = listener.GetContext().Response;
-                    response.ContentLength64 = 4;
-                    response.OutputStream.Write(new byte[] { 1, 2, 3, 4 }, 0, 4);
-                    response.Close();
-                }
-            }
-            catch (Exception)
-            {
-            }
-        }) { IsBackground = true }.Start();
-        return listener;
-    }
-
     [Fact]
     public void FacebookPortraitsAppearOnTheMarkersOfTheLevelsTheirScoresReachedAndStayOnReturn()
     {
         string url;
         using (GameServer.GameServer server = new GameServer.GameServer())
-        using (PictureServer(out url))
+        using (Serve(new byte[] { 1, 2, 3, 4 }, out url))
         {
             server.Start();
             FB.SetLocalUser("1001", "Ann Lee", "Ann", url + "ann.jpg");

@@ -202,39 +202,11 @@ public class WebTests : TestHost
         Assert.Equal(receipt + " " + id, Verify(manager, accepted));
 
         string url;
-        using (FakeServer("{\"proof\":\"" + new string('0', 64) + "\"}", out url))
+        using (Serve(Encoding.UTF8.GetBytes("{\"proof\":\"" + new string('0', 64) + "\"}"), out url))
         {
             Engine.Reset();
             Assert.Equal("Event Shop / Reject Fake / " + id + " / 0", Verify(StartManager(url), accepted));
         }
-    }
-
-    static HttpListener FakeServer(string reply, out string url)
-    {
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
-        HttpListener listener = new HttpListener();
-        listener.Prefixes.Add(url);
-        listener.Start();
-        new Thread(() =>
-        {
-            try
-            {
-                while (true)
-                {
-                    HttpListenerResponse response = listener.GetContext().Response;
-                    byte[] bytes = Encoding.UTF8.GetBytes(reply);
-                    response.OutputStream.Write(bytes, 0, bytes.Length);
-                    response.Close();
-                }
-            }
-            catch (Exception)
-            {
-            }
-        }) { IsBackground = true }.Start();
-        return listener;
     }
 
     BossResetManager StartBossTimer()
