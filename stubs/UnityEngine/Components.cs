@@ -15,10 +15,8 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         internal string m_text;
-        internal byte[] m_bytes;
 
         public string text { get { return m_text; } }
-        public byte[] bytes { get { return m_bytes; } }
     }
 
     public class Texture : Object

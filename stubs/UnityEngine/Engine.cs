@@ -42,8 +42,6 @@ namespace UnityEngine
         /// <summary>Exceptions thrown by the game's message methods, logged as Unity does.</summary>
         public static readonly List<Exception> Errors = new List<Exception>();
 
-        public static int FrameCount { get; private set; }
-
         /// <summary>Registers what loading the scene of that name builds.</summary>
         public static void RegisterScene(string name, Action loader)
         {
@@ -66,7 +64,6 @@ namespace UnityEngine
             Resources.Clear();
             Time.time = 0f;
             Time.timeScale = 1f;
-            FrameCount = 0;
             Input.Clear();
             Application.loadedLevelName = "";
         }
@@ -109,7 +106,6 @@ namespace UnityEngine
                 s_inFrame = false;
                 Input.EndFrame();
             }
-            FrameCount++;
             if (s_pendingLevel != null)
                 LoadNow();
         }
@@ -133,11 +129,6 @@ namespace UnityEngine
                     .OrderBy(m => m.GetParameters().Length).FirstOrDefault();
             s_methods[key] = found;
             return found;
-        }
-
-        internal static bool HasMethod(Component c, string name)
-        {
-            return Method(c.GetType(), name) != null;
         }
 
         /// <summary>Calls a message method if the component has it; a coroutine result is started.</summary>
@@ -501,7 +492,7 @@ namespace UnityEngine
             else
                 Debug.LogWarning("No scene registered as " + name);
             foreach (GameObject go in All().ToArray())
-                if (go.m_keep || go.transform.root.gameObject.m_keep)
+                if (go.transform.root.gameObject.m_keep)
                     Send(go, "OnLevelWasLoaded", 0, true);
         }
     }
@@ -513,7 +504,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_owner;
-        internal readonly IEnumerator m_root;
         internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal object m_wait;
         internal bool m_done;
@@ -521,7 +511,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_owner = owner;
-            m_root = routine;
             if (routine != null)
                 m_stack.Push(routine);
         }

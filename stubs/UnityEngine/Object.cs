@@ -126,12 +126,6 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name, params Type[] components) : this(name, false, false)
-        {
-            foreach (Type t in components)
-                AddComponent(t);
-        }
-
         internal GameObject(string name, bool placeholder, bool asset)
         {
             this.name = name;
@@ -178,11 +172,6 @@ namespace UnityEngine
             m_activeSelf = value;
             if (was != activeInHierarchy)
                 Engine.Activate(this, !was);
-        }
-
-        public bool CompareTag(string t)
-        {
-            return tag == t;
         }
 
         public Component GetComponent(Type type)
@@ -350,11 +339,6 @@ namespace UnityEngine
         {
             get { return m_gameObject.tag; }
             set { m_gameObject.tag = value; }
-        }
-
-        public bool CompareTag(string t)
-        {
-            return m_gameObject.tag == t;
         }
 
         public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }

@@ -243,8 +243,7 @@ namespace UnityEngine
         {
             TextAsset asset = new TextAsset();
             asset.name = Path.GetFileNameWithoutExtension(file);
-            asset.m_bytes = File.ReadAllBytes(file);
-            asset.m_text = Encoding.UTF8.GetString(asset.m_bytes).TrimStart('\uFEFF');
+            asset.m_text = File.ReadAllText(file, Encoding.UTF8);
             return asset;
         }
 

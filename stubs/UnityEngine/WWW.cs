@@ -33,7 +33,8 @@ namespace UnityEngine
             if (postData != null)
             {
                 request.Content = new ByteArrayContent(postData);
-                request.Content.Headers.TryAddWithoutValidation("Content-Type", "application/json");
+                // Unity posts form data unless the caller's headers say otherwise.
+                request.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
             }
             if (headers != null)
                 foreach (KeyValuePair<string, string> h in headers)
