@@ -15,12 +15,7 @@ public class BossTests : TestHost
         UnityEngine.Random.seed = 1;
         SavedGameState.BossTokens = tokens;
         SavedGameState.LastSelectedLevel = "201";
-        Engine.RegisterScene("Game", () =>
-        {
-            m_game = GameScene.Build(-1);
-            // The prefab's pause button is small: taps elsewhere reach the battle.
-            GameScene.UI("HUD/imgGemsBack/btnPause").transform.localScale = Vector3.one * 0.01f;
-        });
+        Engine.RegisterScene("Game", () => m_game = GameScene.Build(-1));
         Engine.RegisterScene("LevelMap", () => { });
         Application.LoadLevel("Game");
         Engine.Step(6);
