@@ -19,6 +19,8 @@ public static class GameScene
         camera.AddComponent<Camera>();
         camera.transform.parent = mount.transform;
 
+        BuildRoots();
+
         // The pre-game flythrough: its controller, then the points its curve passes.
         Transform flythrough = GameObject.Find("BezierStart/FlythroughController").transform;
         flythrough.position = new Vector3(0.0f, 30.0f, -40.0f);
@@ -78,8 +80,27 @@ public static class GameScene
         Wire("Pause Menu/imgRewardPanel/btnBack", "btnBackPressed");
         Wire("Pause Menu/imgRewardPanel/btnRestart", "btnRestartPressed");
         Wire("Pause Menu/imgRewardPanel/btnMainMenu", "btnMainMenuPressed");
+        Wire("Pause Menu/imgRewardPanel/btnContinueMap", "btnBackPressed");
+        Wire("Pause Menu/imgRewardPanel/btnMainMenuLeft", "btnMainMenuPressed");
         Wire("HUD/imgGemsBack/btnPause", "btnPausePressed");
         return s_game;
+    }
+
+    /// <summary>The scene's roots that the game looks up by name, and the bones of the fairies' prefabs.</summary>
+    public static void BuildRoots()
+    {
+        foreach (string root in new string[] { "BezierStart", "cameraMountEnd", "audioListener", "Seabed" })
+        {
+            new GameObject(root);
+        }
+        new GameObject("Portal_EntryParticles").AddComponent<ParticleSystem>();
+        foreach (FairyTemplate fairy in Common.FairyTemplateManager.m_fairyTemplates)
+        {
+            for (int i = fairy.Prefab.transform.childCount; i < 2; i++)
+            {
+                new GameObject(fairy.getBoneName(i == 0 ? "hand" : "head")).transform.parent = fairy.Prefab.transform;
+            }
+        }
     }
 
     /// <summary>

@@ -41,16 +41,16 @@ static class Program
 
     static int Run(bool fromMap, int level)
     {
-
-        if (!fromMap)
+        // A boss level is reached only as a player reaches it: through its marker on the map.
+        Application.LoadLevel("LevelMap");
+        Engine.Step(2);
+        LevelMarker marker = s_map.Markers.FirstOrDefault(m => m.MapEntry.LevelId == level.ToString());
+        if (!fromMap && !(marker is BossLevelMarker))
         {
             Application.LoadLevel("Game");
             return Play() ? 0 : 1;
         }
-        Application.LoadLevel("LevelMap");
-        Engine.Step(2);
         ShowMap();
-        LevelMarker marker = s_map.Markers.FirstOrDefault(m => m.MapEntry.LevelId == level.ToString());
         if (marker == null)
         {
             Console.WriteLine("Level " + level + " is not on the map");
@@ -60,14 +60,14 @@ static class Program
         marker.SendMessage("OnClick");
         if (Application.loadedLevelName != "Game")
         {
-            Console.WriteLine("The level is locked");
+            Console.WriteLine("The level is locked (boss tokens " + SavedGameState.BossTokens + ")");
             return 1;
         }
         if (!Play())
         {
             return 1;
         }
-        GameScene.Click("Pause Menu/imgRewardPanel/btnBack");
+        GameScene.Click("Pause Menu/imgRewardPanel/btnContinueMap");
         Engine.Step(2);
         Console.WriteLine("Back on the " + Application.loadedLevelName);
         ShowMap();
@@ -88,13 +88,9 @@ static class Program
     static bool Play()
     {
         string shown = "";
-        for (int frame = 0; frame < 30 * 300 && Application.loadedLevelName == "Game"; frame++)
+        for (int frame = 0; frame < 30 * 300; frame++)
         {
             Engine.Step();
-            if (Application.loadedLevelName != "Game")
-            {
-                break;
-            }
             GameScene.Touch();
             Game.GameMode mode = s_game.CurrentGameMode;
             if (s_game.CurrentLoadingPhase == Game.LoadingPhase.Complete && mode == Game.GameMode.ChallengeScreen && shown != "challenges")
@@ -138,12 +134,6 @@ static class Program
                 Console.WriteLine("  highest level reached: " + SavedGameState.HighestLevelIndex);
                 return true;
             }
-        }
-        if (Application.loadedLevelName != "Game")
-        {
-            // A boss level has no tally: it goes straight back to the map.
-            Console.WriteLine("The level went back to the " + Application.loadedLevelName + ": boss level " + (SavedGameState.BossLevel + 1) + ", tokens " + SavedGameState.BossTokens + ", balance " + SavedGameState.Balance);
-            return true;
         }
         Console.WriteLine("The run did not reach the tally (mode " + s_game.CurrentGameMode + ")");
         return false;

@@ -44,6 +44,10 @@ public class BossTests : TestHost
         for (int i = 0; i < 30 * 90 && !until(); i++)
         {
             Engine.Step();
+            if (!m_game)
+            {
+                break;
+            }
             foreach (Collider c in GameObject.Find("GameController").GetComponentsInChildren<Collider>())
             {
                 bool spell = c.transform.parent.name == "BossSpell";

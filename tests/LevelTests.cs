@@ -74,10 +74,12 @@ public class LevelTests : TestHost
     [Fact]
     public void ASavedLevelLoadsBackAsTheSameCourse()
     {
+        new GameObject("GameController");
         Level level = new Level(901, "saved");
         level.loadJSON(Boomlagoon.JSON.JSONObject.Parse(Resources.Load<TextAsset>("levels/level112").text), null);
         level.save();
         Engine.Reset();
+        new GameObject("GameController");
 
         Level loaded = new Level(901, "loaded");
         loaded.loadJSON(Boomlagoon.JSON.JSONObject.Parse(Resources.Load<TextAsset>("levels/level901").text), null);
@@ -99,6 +101,7 @@ public class LevelTests : TestHost
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
         camera.transform.parent = new GameObject("cameraMountGame").transform;
+        GameScene.BuildRoots();
         new GameObject("Debug Menu").AddComponent<Controller>();
         Engine.Step();
         Assert.Equal(new string[] { "First steps", "Bends and pickups", "Creatures", "Boss" }, GUILayout.Buttons);

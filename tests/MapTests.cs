@@ -104,7 +104,7 @@ public class MapTests : TestHost
         GameScene.Click("Pause Menu/imgRewardPanel/btnPlay");
         Run(() => m_game.CurrentGameMode == Game.GameMode.Tally);
 
-        GameScene.Click("Pause Menu/imgRewardPanel/btnBack");
+        GameScene.Click("Pause Menu/imgRewardPanel/btnContinueMap");
         Engine.Step(2);
         Assert.Equal("LevelMap", Application.loadedLevelName);
         Assert.Equal(3, Stars(Marker("111")));

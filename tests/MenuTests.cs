@@ -49,6 +49,7 @@ public class MenuTests : TestHost
     static Menu BuildMenu()
     {
         Menu m = new Menu();
+        new GameObject("SceneCamera");
         GameObject root = new GameObject("MainMenu");
         root.SetActive(false);
         MenuAvatarSelecter selecter = root.AddComponent<MenuAvatarSelecter>();

@@ -203,6 +203,7 @@ public class ShopTests : TestHost
     public void BuyingAFairyForCashNeedsAPaidAndVerifiedPurchaseAndGivesItsAura()
     {
         StartManager();
+        new GameObject("SceneCamera");
         GameObject root = new GameObject("MainMenu");
         root.SetActive(false);
         MenuAvatarSelecter selecter = root.AddComponent<MenuAvatarSelecter>();

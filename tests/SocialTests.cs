@@ -105,8 +105,10 @@ public class SocialTests : TestHost
         Engine.Reset();
 
         Menu m = Connect();
-        StepUntil(() => m.Facebook.getPlayerList(7).Count == 1);
+        StepUntil(() => m.Facebook.getPlayerList(7).Count == 1 && m.Facebook.CurrentState == FacebookManager.State.GotPhotos);
+        Engine.Step();
         Assert.Equal("Ann", m.Facebook.getPlayerList(7)[0].FirstName);
+        Assert.Null(GameObject.Find("LevelMapManager"));
         Assert.Equal(50, SavedGameState.Balance);
         Assert.Equal(FB.AccessToken, SavedGameState.FBAccessToken);
         Assert.False(m.Button.GetComponent<UIButton>().enabled);

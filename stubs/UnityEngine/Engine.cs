@@ -163,6 +163,8 @@ namespace UnityEngine
 
         internal static void Send(GameObject go, string name, object value, bool hasValue)
         {
+            if (!go.activeInHierarchy)
+                return;
             foreach (Component c in go.m_components.ToArray())
                 if (c is MonoBehaviour)
                     Invoke(c, name, value, hasValue);
@@ -387,8 +389,10 @@ namespace UnityEngine
             foreach (GameObject go in All())
                 if (Matches(go.transform, parts, parts.Length - 1))
                     return go;
-            Transform root = s_roots.Where(g => g.name == parts[0]).Select(g => g.transform).FirstOrDefault() ?? Placeholder(parts[0], null);
-            return parts.Length == 1 ? root.gameObject : root.Find(string.Join("/", parts, 1, parts.Length - 1)).gameObject;
+            Transform root = s_roots.Where(g => g.name == parts[0] && !g.m_destroyed).Select(g => g.transform).FirstOrDefault();
+            if (root == null || parts.Length == 1)
+                return null;
+            return root.Find(string.Join("/", parts, 1, parts.Length - 1)).gameObject;
         }
 
         static bool Matches(Transform t, string[] parts, int index)
