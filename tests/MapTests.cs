@@ -169,25 +169,38 @@ public class MapTests : TestHost
         {
             server.Start();
             FB.SetLocalUser("1001", "Ann Lee", "Ann", url + "ann.jpg");
+            FB.AddLocalFriend("1002", "Bob Ray", "Bob", url + "bob.jpg");
+            FB.AddLocalFriend("1003", "Cid Fox", "Cid", url + "cid.jpg");
+            FB.AddLocalFriend("1004", "Dee Ash", "Dee", url + "dee.jpg");
             GameObject web = new GameObject("WebServiceManager");
             web.SetActive(false);
             web.AddComponent<WebServiceManager>().ServerUrl = server.Url;
             web.SetActive(true);
-            bool posted = false;
-            WebServiceManager.instance.PostScore(r => posted = true, "abysslevel", "1001", 2);
-            StepUntil(() => posted);
+            int posted = 0;
+            WebServiceManager.instance.PostScore(r => posted++, "abysslevel", "1001", 2);
+            WebServiceManager.instance.PostScore(r => posted++, "abysslevel", "1002", 2);
+            WebServiceManager.instance.PostScore(r => posted++, "abysslevel", "1003", 3);
+            StepUntil(() => posted == 3);
 
             OpenMap();
             FacebookManager facebook = web.AddComponent<FacebookManager>();
-            Material portrait = Marker("112").transform.Find("Portraits/Portrait0").GetComponent<Renderer>().material;
-            StepUntil(() => portrait.mainTexture != null);
+            Func<string, int, Material> portrait = (id, p) => Marker(id).transform.Find("Portraits/Portrait" + p).GetComponent<Renderer>().material;
+            StepUntil(() => portrait("112", 1).mainTexture != null && portrait("113", 0).mainTexture != null);
 
-            Assert.NotNull(portrait.mainTexture);
-            Assert.Same(facebook.getPlayerList(2).Single().Image, portrait.mainTexture);
-            Assert.Null(Marker("111").transform.Find("Portraits/Portrait0").GetComponent<Renderer>().material.mainTexture);
+            Assert.NotNull(portrait("112", 1).mainTexture);
+            Assert.NotNull(portrait("113", 0).mainTexture);
+            Assert.Equal(new[] { "Ann", "Bob" }, facebook.getPlayerList(2).Select(f => f.FirstName));
+            Assert.Equal("Cid", facebook.getPlayerList(3).Single().FirstName);
+            Assert.Equal("Dee", facebook.getPlayerList(0).Single().FirstName);
+            Assert.Contains("Event Facebook / Login /  / 3", GoogleAnalytics.instance.Logged);
+            Assert.Same(facebook.getPlayerList(2)[0].Image, portrait("112", 0).mainTexture);
+            Assert.Same(facebook.getPlayerList(2)[1].Image, portrait("112", 1).mainTexture);
+            Assert.Same(facebook.getPlayerList(3)[0].Image, portrait("113", 0).mainTexture);
+            Assert.Null(portrait("111", 0).mainTexture);
+            Assert.Null(portrait("113", 1).mainTexture);
 
             OpenMap();
-            Assert.Same(facebook.getPlayerList(2).Single().Image, Marker("112").transform.Find("Portraits/Portrait0").GetComponent<Renderer>().material.mainTexture);
+            Assert.Same(facebook.getPlayerList(2)[1].Image, portrait("112", 1).mainTexture);
             Assert.Empty(Engine.Errors);
         }
     }

@@ -1,9 +1,10 @@
 // Stand-in for the Facebook SDK for Unity (FB, FBResult, FacebookDelegate, Facebook.HttpMethod),
 // written from the game's calls. There is no Facebook here: login succeeds only for the local user
-// the host or a test has set, and the graph answers "/me" with that user's own profile and no
-// friends. As in the SDK, callbacks come later, on the next frame.
+// the host or a test has set, and the graph answers "/me" with that user's own profile and the
+// friends given to that user. As in the SDK, callbacks come later, on the next frame.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json;
 using UnityEngine;
 
@@ -39,6 +40,7 @@ public static class FB
         public string name;
         public string firstName;
         public string pictureUrl;
+        public readonly List<User> friends = new List<User>();
     }
 
     class Runner : MonoBehaviour
@@ -105,15 +107,23 @@ public static class FB
         else if (path != "me" || method != Facebook.HttpMethod.GET)
             result = new FBResult(null, "unsupported request " + method + " " + query);
         else
-            result = new FBResult(JsonSerializer.Serialize(new
-            {
-                id = s_user.id,
-                name = s_user.name,
-                first_name = s_user.firstName,
-                picture = new { data = new { url = s_user.pictureUrl } },
-                friends = new { data = new object[0] }
-            }), null);
+        {
+            Dictionary<string, object> me = Profile(s_user);
+            me["friends"] = new { data = s_user.friends.Select(Profile) };
+            result = new FBResult(JsonSerializer.Serialize(me), null);
+        }
         Later(() => callback(result));
+    }
+
+    static Dictionary<string, object> Profile(User user)
+    {
+        return new Dictionary<string, object>
+        {
+            { "id", user.id },
+            { "name", user.name },
+            { "first_name", user.firstName },
+            { "picture", new { data = new { url = user.pictureUrl } } }
+        };
     }
 
     /// <summary>Not a Facebook API, for the host/tests: the person who logs in on this device
@@ -122,7 +132,19 @@ public static class FB
     public static void SetLocalUser(string id, string name, string firstName, string pictureUrl = null)
     {
         Logout();
-        s_user = id == null ? null : new User
+        s_user = id == null ? null : NewUser(id, name, firstName, pictureUrl);
+    }
+
+    /// <summary>Not a Facebook API, for the host/tests: a friend of the local user, listed in
+    /// "/me" as the user's own profile is.</summary>
+    public static void AddLocalFriend(string id, string name, string firstName, string pictureUrl = null)
+    {
+        s_user.friends.Add(NewUser(id, name, firstName, pictureUrl));
+    }
+
+    static User NewUser(string id, string name, string firstName, string pictureUrl)
+    {
+        return new User
         {
             id = id,
             name = name,
