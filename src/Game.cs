@@ -985,6 +985,7 @@ public class Game : MonoBehaviour
         m_desiredCharXSlot = 1;
         m_desiredcharYSlot = 1;
         m_gemsCollected = 0;
+        m_lblGems.text = "0";
         m_gameTime = 0.0f;
         m_nonPausingGameTime = 0.0f;
 

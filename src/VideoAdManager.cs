@@ -117,8 +117,6 @@ public class VideoAdManager : MonoBehaviour
 			#else
 			string AppStore = "google";
 			#endif
-			#else
-			string AppStore = "none";
 			#endif
 
 			AdColony.Configure (

@@ -252,8 +252,8 @@ public class WebServiceManager : MonoBehaviour {
 		                                    string.Empty);
 
 		// The stored format is codes joined by commas. Every stored code is treated as already
-		// used.
-		foreach (string code in pref.Split(new char[] { ',' })) {
+		// used; empty entries are no codes.
+		foreach (string code in pref.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries)) {
 			CouponValue value = new CouponValue(code);
 			value.Type = CouponType.ALREADY_USED;
 			couponCache[code] = value;

@@ -64,6 +64,8 @@ public class InLevelTests : TestHost
 
     GameMode Mode => m_game.CurrentGameMode;
 
+    static string Challenge(int i) => GameScene.Label("Pause Menu/imgChallengeBackground/imgStarsBackground/lblStar" + i + "Container/lblStar" + i).Replace("\n", " ").Trim();
+
     void AtSpeed(float perSecond) => Assert.InRange(Moved(15) * 2, perSecond - 1, perSecond + 1);
 
     void RunToTally()
@@ -271,6 +273,7 @@ public class InLevelTests : TestHost
     {
         foreach (int spell in new[] { 0, 0, 1, 1 })
             Save.BuySpell(spell, 0);
+        Localization.language = "fr";
         Load(922, Projectiles);
         GameScene.Wire("HUD/btnSpell1", "spell1Pressed");
         Play();
@@ -295,6 +298,7 @@ public class InLevelTests : TestHost
         Assert.False(IO(3, 1, 1).enabled);
         RunToTally();
         Assert.Equal(new bool[] { true, true, true }, Save.GetStarsForLevel("922"));
+        Assert.Equal("Méduses 1/1", Challenge(1));
     }
 
     [Fact]
@@ -314,10 +318,15 @@ public class InLevelTests : TestHost
             Input.PressKey("1");
             Fly(90);
             Assert.True(IO(3, 1, 1).enabled);
+            Assert.Equal("1", GameScene.Label(Gems));
             GameScene.Click(Pause);
             GameScene.Click(Reward + "btnRestart");
             Assert.Equal(GameMode.ChallengeScreen, Mode);
+            Assert.Equal("Destroy 1 jellyfish", Challenge(1));
         }
+        Play();
+        RunToTally();
+        Assert.Equal("+ 0", GameScene.Label(Reward + "imgGemNew/lblGemsNew"));
     }
 
     [Fact]
@@ -405,7 +414,7 @@ public class InLevelTests : TestHost
         Engine.Step(30);
         Send("btnNoRevivePressed");
 
-        Assert.Equal("Bollabies 1/1", GameScene.Label("Pause Menu/imgChallengeBackground/imgStarsBackground/lblStar1Container/lblStar1").Replace("\n", " ").Trim());
+        Assert.Equal("Bollabies 1/1", Challenge(1));
         Assert.Equal(100f, Save.GetAchievement(Achievement.Joke_Revive1));
         Assert.Equal(0.2f, Save.GetAchievement(Achievement.Bollabie_1), 3);
         Assert.Equal(0.1f, Save.GetAchievement(Achievement.Spells_1), 3);

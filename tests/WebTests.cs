@@ -102,8 +102,9 @@ public class WebTests : TestHost
         List<CouponValue> results = new List<CouponValue>();
         manager.CouponCodeEvent += results.Add;
         manager.CheckCouponCode("  ");
+        manager.CheckCouponCode("");
         manager.CheckCouponCode(null);
-        Assert.Equal(new[] { CouponType.INVALID, CouponType.INVALID }, results.ConvertAll(r => r.Type));
+        Assert.Equal(new[] { CouponType.INVALID, CouponType.INVALID, CouponType.INVALID }, results.ConvertAll(r => r.Type));
     }
 
     [Fact]
