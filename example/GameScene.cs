@@ -96,9 +96,13 @@ public static class GameScene
         new GameObject("Portal_EntryParticles").AddComponent<ParticleSystem>();
         foreach (FairyTemplate fairy in Common.FairyTemplateManager.m_fairyTemplates)
         {
-            for (int i = fairy.Prefab.transform.childCount; i < 2; i++)
+            if (fairy.Prefab.transform.childCount > 0)
             {
-                new GameObject(fairy.getBoneName(i == 0 ? "hand" : "head")).transform.parent = fairy.Prefab.transform;
+                continue;
+            }
+            foreach (string bone in new string[] { "hand", "head" })
+            {
+                new GameObject(fairy.getBoneName(bone)).transform.parent = fairy.Prefab.transform;
             }
         }
     }

@@ -285,8 +285,6 @@ namespace UnityEngine
 
         void Broadcast(string methodName, object value, bool hasValue)
         {
-            if (!activeInHierarchy)
-                return;
             Engine.Send(this, methodName, value, hasValue);
             foreach (Transform child in transform.m_children.ToArray())
                 child.gameObject.Broadcast(methodName, value, hasValue);
