@@ -51,8 +51,7 @@ public class AntiBossSpell
 
 		m_target = target;
 		
-		// When Bone1 is empty m_bone stays null, and the windup update later reads
-		// m_bone.transform.
+		// When Bone1 is empty m_bone stays null, and the windup leaves the root where it is.
 		if(spellTemplate.Bone1 != string.Empty) {	
 			// Find bone start
 			m_bone = GameObject.Find(m_game.m_fairyTemplate.getBoneName(spellTemplate.Bone1));
@@ -172,7 +171,10 @@ public class AntiBossSpell
 				// the spell fires.
 				if (m_phaseProgress > m_spellTemplate.WindUpLength + 0.1f)
 				{
-					m_spellRoot.transform.position = m_bone.transform.position;
+					if (m_bone != null)
+					{
+						m_spellRoot.transform.position = m_bone.transform.position;
+					}
 					startNewPhase(SpellPhase.Projectile);
 				}
 				else
@@ -185,7 +187,10 @@ public class AntiBossSpell
 							m_components.RemoveAt(i);
 						}
 					}
-					m_spellRoot.transform.position = m_bone.transform.position;
+					if (m_bone != null)
+					{
+						m_spellRoot.transform.position = m_bone.transform.position;
+					}
 				}
 
 				break;

@@ -176,6 +176,7 @@ public class Boss
             m_animator.SetFloat("diry", 0f);
 
             m_speed = 0f;
+            return;
         }
         else
         {

@@ -43,13 +43,12 @@ public class BossResetManager : MonoBehaviour {
                 // The response is handled asynchronously by FinishWebRequest, which receives this
                 // manager as the async state.
                 IAsyncResult result = (IAsyncResult)m_request.BeginGetResponse(new System.AsyncCallback(FinishWebRequest), this);
+                // Stamped only when a request is sent, so the next check follows 30 minutes later
+                // or a clock moved back, and a locked boss level is checked again until unlocked.
+                WebServiceManager.m_lastTimeCheck = DateTime.Now;
             }
             enableClock(false);
         }
-        // This is stamped on every call, even when no check runs. Because Update calls this every
-        // frame, a new check only follows a gap of over 30 minutes between calls or a clock moved
-        // back.
-        WebServiceManager.m_lastTimeCheck = DateTime.Now;
     }
 
     private void enableClock(bool enable) {
@@ -124,6 +123,7 @@ public class BossResetManager : MonoBehaviour {
                 // against device 12:00:00 gives +30 s, which Update adds to DateTime.Now.
                 manager.m_timeDiff = serverTime -System.DateTime.Now;
             }
+            response.Close();
         } catch (Exception e) {
             // Any failure is logged and leaves m_testDone and the offset unchanged.
             Debug.LogError("error " + e);

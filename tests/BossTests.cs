@@ -169,6 +169,18 @@ public class BossTests : TestHost
     }
 
     [Fact]
+    public void ASpellWhoseTemplateNamesNoBoneStillFlies()
+    {
+        Load(3);
+        m_game.SpellTemplatesMan.getTemplate(1).Bone1 = "";
+        ToCounterAttack();
+        Tap();
+        HitBoss();
+        Assert.Equal(2f / 3f, Health.value, 3);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
     public void ABlockingBossTakesNoDamage()
     {
         SavedGameState.BossLevel = 9;

@@ -246,7 +246,7 @@ public class WebTests : TestHost
     }
 
     [Fact]
-    public void BossTimerStaysHiddenAndResetsNothingWhileNoBossLevelIsUnlocked()
+    public void BossTimerStaysHiddenAndResetsNothingUntilABossLevelIsUnlocked()
     {
         SavedGameState.BossLevel = 3;
         SavedGameState.BossTokens = 5;
@@ -255,5 +255,9 @@ public class WebTests : TestHost
         Assert.False(timer.m_lblTimeRemaining.gameObject.activeSelf);
         Assert.Equal(3, SavedGameState.BossLevel);
         Assert.Equal(5, SavedGameState.BossTokens);
+
+        SavedGameState.BossLevelUnlocked = 1;
+        StepUntil(() => timer.m_lblTimeRemaining.text != "", 5);
+        Assert.True(timer.m_lblTimeRemaining.gameObject.activeSelf);
     }
 }
