@@ -18,6 +18,7 @@ public class IOTemplate
 	string m_SFXKill;
 	Texture2D m_icon;
 	GameObject m_gameObjectMaster;
+	GameObject m_customGameObjectMaster;
 	int m_flippedHorizontally;
 	int m_strength;
 	float m_difficulty;
@@ -206,10 +207,10 @@ public class IOTemplate
 	/// </summary>
 	internal Object getCustomGameObjectMaster(FairyTemplate fairyTemplate)
 	{
-		if(m_gameObjectMaster == null || m_gameObjectMaster.name != m_customMeshFilename.Replace("<fairy name>",fairyTemplate.Name))
-		    m_gameObjectMaster = Resources.Load("Models/IOs/Prefabs/"+m_customMeshFilename.Replace("<fairy name>",fairyTemplate.Name)) as GameObject; 
+		if(m_customGameObjectMaster == null || m_customGameObjectMaster.name != m_customMeshFilename.Replace("<fairy name>",fairyTemplate.Name))
+		    m_customGameObjectMaster = Resources.Load("Models/IOs/Prefabs/"+m_customMeshFilename.Replace("<fairy name>",fairyTemplate.Name)) as GameObject; 
 		
-		return m_gameObjectMaster;
+		return m_customGameObjectMaster;
 	}
 }
 

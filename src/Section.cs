@@ -123,19 +123,25 @@ public class Section
 
             m_sectionTemplate = value;
 
-            // The slice array only grows; switching to a template with fewer slices keeps the
-            // longer array and its extra slices.
+            // A template with more slices gets a fresh array; one with fewer keeps the first
+            // slices and destroys the extra ones.
             if (m_slices == null || m_slices.Length < m_sectionTemplate.m_numSlices)
             {
                 m_slices = new Slice[m_sectionTemplate.m_numSlices];
+            }
+            else if (m_slices.Length > m_sectionTemplate.m_numSlices)
+            {
+                for (int i = m_sectionTemplate.m_numSlices; i < m_slices.Length; i++)
+                {
+                    if (m_slices[i] != null) m_slices[i].destroyObjects();
+                }
+                System.Array.Resize(ref m_slices, m_sectionTemplate.m_numSlices);
             }
         }
     }
 
     public void updateSliceLocations()
     {
-        // The interval centres divide by m_slices.Length, which may exceed the template's slice
-        // count after a shrink, so positions then differ from the constructor's.
         for (int i = 0; i < m_sectionTemplate.m_numSlices; i++)
         {
             float per = (i + 0.5f) / m_slices.Length;
@@ -160,17 +166,19 @@ public class Section
         int templateID = (int)sectionDef.GetNumber("sectionTemplate");
 
 
-        // Destroying the root and nulling both fields makes the setter below build a fresh root
-        // and a fresh prefab instance.
+        // Destroying the root and nulling the fields makes the setter below build a fresh root,
+        // a fresh prefab instance and a fresh slice array.
         GameObject.DestroyImmediate(m_gameObject);
         m_sectionObject = null;
         m_gameObject = null;
+        m_slices = null;
 
         SectionTemplate = Common.SectionTemplatesManager.getTemplate(templateID);
 
         JSONArray array = sectionDef.GetArray("slices");
-        // Only slices present in the data are replaced; the rest keep their previous contents.
-        for (int i = 0; i < array.Length; i++)
+        // Slices missing from the data are left null, and entries beyond the template's slices
+        // are ignored, as in the constructor.
+        for (int i = 0; i < array.Length && i < m_slices.Length; i++)
         {
             float per = (i + 0.5f) / m_slices.Length;
             m_slices[i] = new Slice(i, array[i].Obj, m_gameObject, SectionTemplate.getPos(per), SectionTemplate.getYAngle(per), null);
@@ -213,7 +221,7 @@ public class Section
             // Here per is an absolute distance: m_length 40 with 4 slices gives 5, 15, 25, 35,
             // which the next line shifts by m_sectionStart.
             float per = (i + 0.5f) / m_slices.Length * m_sectionTemplate.m_length;
-            m_slices[i].TrackOffset = per + m_sectionStart;
+            if (m_slices[i] != null) m_slices[i].TrackOffset = per + m_sectionStart;
         }
 
         m_gameObject.SetActive(true);

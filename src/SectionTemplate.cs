@@ -58,7 +58,7 @@ public class SectionTemplate
         {
             // The full circle that has this arc: length 30 over 90° gives circumference 120 and
             // radius about 19.1.
-            m_circleCircumference = (360 * m_length) / Mathf.Abs(m_angleOffset);
+            m_circleCircumference = (360f * m_length) / Mathf.Abs(m_angleOffset);
             m_circleRadius = m_circleCircumference / (2 * Mathf.PI);
             // The centre lies to the right for a positive offset and to the left for a negative
             // one, so getPos(0) lands at the local origin.

@@ -125,10 +125,12 @@ public class Slice {
     public bool updateSlot(int slotno, int templateID) { 
         bool allowUpdate = true;
         int oldId = 0;
+        IOPathTemplate iopt = null;
         if (m_interactiveObjects[slotno] != null) {
             if (m_interactiveObjects[slotno].InteractiveObjectTemplate != null) {
                 oldId = m_interactiveObjects[slotno].InteractiveObjectTemplate.Id;
             }
+            iopt = m_interactiveObjects[slotno].IOPathTemplate;
             m_interactiveObjects[slotno].destroyGameObjects();
         }
         if (!templateID.Equals(0)) {
@@ -158,12 +160,6 @@ public class Slice {
             if (!allowUpdate) {
                 templateID = oldId;
             }
-        }
-        IOPathTemplate iopt = null;
-        // The slot was nulled above when a non-zero template was tested, so the path template is
-        // only kept when templateID is 0.
-        if (m_interactiveObjects[slotno] != null) {
-            iopt = m_interactiveObjects[slotno].IOPathTemplate;
         }
         m_interactiveObjects[slotno] = new InteractiveObject(m_sliceRoot, Common.IOTemplatesManager.getTemplate(templateID), iopt, slotno, null);
         calculateBlockGrid();
@@ -231,12 +227,11 @@ public class Slice {
     }
 
     /// <summary>
-    /// Iterating by index while destroying immediately shifts the children down, so this loop can
-    /// leave some children in place.
+    /// Runs from the last child down, since each immediate destroy shifts the later children down.
     /// </summary>
     public void deleteChildren() {
         if (m_sliceRoot != null) {
-            for (int i = 0; i < m_sliceRoot.transform.childCount; i++) {
+            for (int i = m_sliceRoot.transform.childCount - 1; i >= 0; i--) {
                 GameObject.DestroyImmediate(m_sliceRoot.transform.GetChild(i).gameObject);
             }
         }

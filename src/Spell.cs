@@ -35,10 +35,10 @@ public class SpellComponent {
             m_active = true;
         }
         // Bone1 defaults to String.Empty, so only components naming a bone look it up;
-        // GameObject.Find returns null when it is missing, and the log line then throws.
+        // GameObject.Find returns null when it is missing, and the component then follows no bone.
         if (componentTemplate.Bone1 != String.Empty) {
             m_bone = GameObject.Find(fairyTemplate.getBoneName(componentTemplate.Bone1));
-            Common.logDebug(m_bone + " " + m_bone.transform.position);
+            if (m_bone != null) Common.logDebug(m_bone + " " + m_bone.transform.position);
         }
     }
 
@@ -161,12 +161,12 @@ public class Spell {
                         sc.ReplaceWithProjectile();
                     }
                 }
+                m_phaseProgress = 0;
                 for (int i = 0; i < m_spellTemplate.ProjectileComponents.Count; i++) {
                     SpellComponent sc = new SpellComponent(m_game.m_fairyTemplate, m_sliceRoot, m_spellTemplate.ProjectileComponents[i]);
                     sc.update(m_phaseProgress, newPhase);
                     m_components.Add(sc); 
                 }
-                m_phaseProgress = 0;
                 if (AudioManager.SFXOn) {
                     m_audioSource.clip = Resources.Load<AudioClip>("SoundFX/General/Spell Fire");
                     m_audioSource.Play();
@@ -179,6 +179,7 @@ public class Spell {
                         m_components.RemoveAt(i);
                     } 
                 }
+                m_phaseProgress = 0;
                 for (int i = 0; i < m_spellTemplate.ImpactComponents.Count; i++) {
                     SpellComponent sc = new SpellComponent(m_game.m_fairyTemplate, m_sliceRoot,  m_spellTemplate.ImpactComponents[i]);
                     sc.update(m_phaseProgress, newPhase);
@@ -187,7 +188,6 @@ public class Spell {
                     // camera side at z -0.2.
                     sc.ComponentRoot.transform.localPosition = new Vector3(m_targetGridOffset.x, m_targetGridOffset.y, -0.2f); 
                 }
-                m_phaseProgress = 0;
                 if (AudioManager.SFXOn) {
                     m_audioSource.clip = Resources.Load<AudioClip>("SoundFX/General/Spell Impact");
                     m_audioSource.Play();

@@ -302,6 +302,20 @@ public class InLevelTests : TestHost
     }
 
     [Fact]
+    public void ASpellCastFromAfarShowsItsImpactWhenItHits()
+    {
+        Save.BuySpell(1, 0);
+        Load(922, Projectiles);
+        Play();
+        Input.PressKey("2");
+        for (int i = 0; i < 90 && IO(2, 1, 5).enabled; i++)
+            Fly(1);
+        Engine.Step();
+        Assert.False(IO(2, 1, 5).enabled);
+        Assert.NotNull(GameObject.Find("Spell2_Impact(Clone)"));
+    }
+
+    [Fact]
     public void RestartPutsTheCourseBackAndShowsTheChallengeScreen()
     {
         Save.BuySpell(0, 0);

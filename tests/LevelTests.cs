@@ -90,6 +90,17 @@ public class LevelTests : TestHost
     }
 
     [Fact]
+    public void ASectionWithFewerSlicesInItsDataLoadsTheOnesGiven()
+    {
+        new GameObject("GameController");
+        Level level = new Level(901, "short");
+        level.loadJSON(Boomlagoon.JSON.JSONObject.Parse("{\"paths\": [{\"pathID\": 0, \"bossBattle\": false, \"sections\": [{\"sectionTemplate\": 3, \"slices\": [{\"IOs\": []}]}, {\"sectionTemplate\": 4, \"slices\": [{\"IOs\": [{\"slot\": 4, \"id\": 1}]}]}]}]}"), null);
+
+        Assert.Equal(2, level.Paths[0].Sections.Count);
+        Assert.Equal(120f, level.Paths[0].Sections[1].Slices[0].TrackOffset);
+    }
+
+    [Fact]
     public void TheDebugMenuStartsAChosenLevelAndBackShowsTheListAgain()
     {
         GameObject prefab = Resources.Load<GameObject>("Prefabs/GameController");
