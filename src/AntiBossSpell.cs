@@ -104,6 +104,7 @@ public class AntiBossSpell
 					}
 				}
 
+				m_phaseProgress = 0.0f;
 				for (int i = 0; i < m_spellTemplate.ProjectileComponents.Count; i++)
 				{
 					AntiBossSpellComponent component = new AntiBossSpellComponent(m_spellRoot, m_spellTemplate.ProjectileComponents[i]);
@@ -111,7 +112,6 @@ public class AntiBossSpell
 					m_components.Add(component);
 				}
 
-				m_phaseProgress = 0.0f;
 
 				if (AudioManager.SFXOn)
 				{
@@ -133,6 +133,7 @@ public class AntiBossSpell
 				}
 
 				// replace all impact components with new ones
+				m_phaseProgress = 0.0f;
 				for (int i = 0; i < m_spellTemplate.ImpactComponents.Count; i++)
 				{
 					AntiBossSpellComponent component = new AntiBossSpellComponent(m_spellRoot, m_spellTemplate.ImpactComponents[i]);
@@ -142,7 +143,6 @@ public class AntiBossSpell
 					component.ComponentRoot.transform.localPosition = Vector3.zero;
 				}
 
-				m_phaseProgress = 0.0f;
 
 
 
