@@ -8,7 +8,7 @@ public class DotTrail : MonoBehaviour
 
 	void Start () 
 	{
-		if (DotPrefab != null && Target != null && NumDots > 1)
+		if (DotPrefab != null && Target != null && NumDots > 0)
 		{
 			CreateDots();
 		}

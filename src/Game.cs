@@ -1712,6 +1712,7 @@ public class Game : MonoBehaviour
             if (Input.GetKey(KeyCode.Space) || ((Input.touchCount == 0 && m_touchButton) || Input.GetMouseButtonUp(0)))
             {
                 m_tutorialManager.pressedButton("Tap");
+                m_touchButton = false;
             }
             if (Input.touchCount > 0)
             {

@@ -290,8 +290,9 @@ public class InteractiveObject
 	
 	public void playSound(string soundName)
 	{
-		// Each call adds a new AudioSource to the root; reset removes only the most recent one.
-		m_audioSource = m_rootObject.AddComponent<AudioSource>();
+		// The first sound adds an AudioSource to the root and later ones reuse it; reset removes it.
+		if(m_audioSource == null)
+			m_audioSource = m_rootObject.AddComponent<AudioSource>();
 		
 		m_audioSource.dopplerLevel = 0f;
 
@@ -532,7 +533,7 @@ public class InteractiveObject
 			break;
 		}
 		
-		if(animating)
+		if(animating && m_animator != null)
 		{
 			m_animator.SetInteger("Direction", -1);
 		}
@@ -545,7 +546,8 @@ public class InteractiveObject
 	{
 		// Uses the direction stored by wantsToMoveTo, and the chunk it picked becomes the one
 		// interpolated in update.
-		m_animator.SetInteger("Direction",m_requestedMoveDir);
+		if(m_animator != null)
+			m_animator.SetInteger("Direction",m_requestedMoveDir);
 		
 		m_activeChunk = m_nextChunk;
 		m_nextChunk = null;

@@ -17,7 +17,7 @@ public class TapHandler : MonoBehaviour
 		        GameObject item = hitInfo.transform.gameObject as GameObject;
 				if (TappableTag == string.Empty || TappableTag == item.tag) {
 					Common.logDebug("tapped " + item.name);
-		        	MonoBehaviour inst = item.GetComponent(typeof(MonoBehaviour)) as MonoBehaviour;
+		        	MonoBehaviour inst = System.Array.Find(item.GetComponents<MonoBehaviour>(), m => m.GetType().GetMethod(MethodToCall, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null);
 					if (inst) {
 						inst.Invoke( MethodToCall, 0f );
 					}

@@ -65,8 +65,7 @@ public class TutorialAction
 				popupSprite.width = (int)(fWidth*Screen.height/768.0f);
 				m_popupObject.transform.FindChild("PopupTitle").GetComponent<UILabel>().text = Localization.Get(m_tutorialActionTemplate.PopupTitle);
 				m_popupObject.transform.FindChild("PopupDescription").GetComponent<UILabel>().text = Localization.Get(m_tutorialActionTemplate.PopupDescription);
-				// Adds a handler every time a popup action is built, and none is removed in
-				// shutDown.
+				// Adds a handler every time a popup action is built; shutDown removes it again.
 				EventDelegate.Add(m_popupObject.transform.FindChild("btnpopupDismiss").GetComponent<UIButton>().onClick, new EventDelegate(popupDismissed));
 				break;
 		    case (TutorialActionTemplate.ActionType.BossCantMove):
@@ -171,6 +170,7 @@ public class TutorialAction
 			
 			case(TutorialActionTemplate.ActionType.Popup):
 				Common.logDebug("destroyed " + m_popupObject);
+				m_popupObject.transform.FindChild("btnpopupDismiss").GetComponent<UIButton>().onClick.Remove(new EventDelegate(popupDismissed));
 				m_popupObject.SetActive(false);
 			m_popupObject = null;
 			break;

@@ -269,6 +269,18 @@ public class InLevelTests : TestHost
     }
 
     [Fact]
+    public void ACreatureWithoutAnAnimatorStepsAlongItsPathAndWaits()
+    {
+        IOTemplate jellyfish = Common.IOTemplatesManager.getTemplate(3);
+        Load(924, () => jellyfish.GameObjectMaster = new GameObject("Jellyfish").AddComponent<BoxCollider>().gameObject);
+        Play();
+        Engine.Step(35);
+        jellyfish.GameObjectMaster = null;
+        Assert.Empty(Engine.Errors);
+        Assert.Equal(0f, IO(2, 1, 5).transform.parent.localPosition.x, 1);
+    }
+
+    [Fact]
     public void SpellsKillTheCreatureAheadEvenAfterItChangesLaneAndCountForTheirChallenges()
     {
         foreach (int spell in new[] { 0, 0, 1, 1 })
@@ -366,6 +378,21 @@ public class InLevelTests : TestHost
 
         Load(923);
         Assert.Equal("50", GameScene.Label(LifeCost));
+    }
+
+    [Fact]
+    public void ATapOnlyTutorialStepHearsOneTapForEachTouch()
+    {
+        Play(923);
+        TutorialManager tutorials = GameScene.UI("TutorialManager").GetComponent<TutorialManager>();
+        // Stopped, the manager keeps the game's reports in its queue.
+        tutorials.enabled = false;
+        tutorials.m_controlLocked = -4;
+        Input.SetTouches(new Touch());
+        Engine.Step();
+        Input.SetTouches();
+        Engine.Step(5);
+        Assert.Single(tutorials.m_eventQueue, e => e == "ButtonPressed=Tap");
     }
 
     [Fact]
