@@ -21,6 +21,7 @@ public class AutoScroll : MonoBehaviour
 	
 	void Reset()
 	{
+		Scroller = gameObject.GetComponent<UIScrollView>();
 		Scroller.ResetPosition();
 		Scroller.RestrictWithinBounds(false);
 		Scrolling = false;

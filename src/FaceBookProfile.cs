@@ -96,6 +96,11 @@ public class FaceBookProfile
 		Common.logDebug("getting picture " + m_pictureURL);
 		m_downloadAttempted = true;
 		m_startLoad = Time.time;
+		if(m_pictureURL == null)
+		{
+			m_downloadFinished = true;
+			return;
+		}
 		
 		HttpWebRequest reqPicture = (HttpWebRequest)WebRequest.Create(m_pictureURL);
 		// The response arrives off the main thread; the callback only fills a byte array and a
@@ -108,12 +113,22 @@ public class FaceBookProfile
 		HttpWebRequest webRequest = (HttpWebRequest)result.AsyncState;
 		try 
 		{
-			HttpWebResponse response = (HttpWebResponse) webRequest.EndGetResponse(result);
+			using(HttpWebResponse response = (HttpWebResponse) webRequest.EndGetResponse(result))
 			if(response.StatusCode == HttpStatusCode.OK)
 			{
 				System.IO.Stream imgStream = response.GetResponseStream();
 				System.IO.BinaryReader br = new System.IO.BinaryReader(imgStream);
-				m_pictureByteArray = new byte[response.ContentLength];
+				if(response.ContentLength < 0)
+				{
+					// Without a length (a chunked answer) the whole stream is read here.
+					System.IO.MemoryStream whole = new System.IO.MemoryStream();
+					imgStream.CopyTo(whole);
+					m_pictureByteArray = whole.ToArray();
+				}
+				else
+				{
+					m_pictureByteArray = new byte[response.ContentLength];
+				}
 				int offset = 0;
 				while(offset < m_pictureByteArray.Length)
 				{

@@ -213,7 +213,7 @@ public class FacebookManager : MonoBehaviour {
 		// Cleared first so a repeated fetch doesn't duplicate profiles or queued downloads.
 		m_profiles.Clear();
 		m_outstandingPhotos.Clear();
-		if (!String.IsNullOrEmpty(result.Error))
+		if (!String.IsNullOrEmpty(result.Error) || String.IsNullOrEmpty(result.Text))
 		{
 			Common.logDebug("Error Response:" + result.Error);
 			CallFBLogout();

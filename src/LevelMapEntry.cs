@@ -35,9 +35,9 @@ public class LevelMapEntry
 
 		LevelId = tokens[0];
 
-		float x = (float)double.Parse(tokens[1]);
+		float x = (float)double.Parse(tokens[1], System.Globalization.CultureInfo.InvariantCulture);
 
-		float y = (float)double.Parse(tokens[2]);
+		float y = (float)double.Parse(tokens[2], System.Globalization.CultureInfo.InvariantCulture);
 
 
 		Position = new Vector2(x,y);
@@ -108,7 +108,7 @@ public class LevelMapEntry
 
 	{
 
-		return string.Format("{0},{1},{2},{3},{4}", LevelId, Position.x, Position.y, NeedStars, NeedGems);
+		return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}", LevelId, Position.x, Position.y, NeedStars, NeedGems);
 
 	}
 

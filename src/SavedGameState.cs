@@ -198,7 +198,8 @@ public static class SavedGameState
 	public static void SetStarsForLevel(string levelId, bool[] starsAdded)
 	{
 		bool[] currentStars = GetStarsForLevel(levelId);
-		bool isNewStarAdded = false;
+		// a first completion, even without stars, is saved too
+		bool isNewStarAdded = GetNumStarsForLevel(levelId) < 0;
 		// make sure this is additive to what we have earned
 		for (int i=0; i<currentStars.Length; i++)
 		{

@@ -24,6 +24,7 @@ public class ToggleLanguageButton : MonoBehaviour {
 	{
 		if (CheatManager.isActive(Cheat.LANGUAGES)) {
 			LanguageOrder = Localization.knownLanguages;
+			languageIndex = System.Array.IndexOf(LanguageOrder, Localization.language);
 		}
 		
 		languageIndex = (languageIndex + 1) % LanguageOrder.Length;

@@ -80,6 +80,11 @@ public class VideoAdManager : MonoBehaviour
 		}
 	}
 
+	void OnDestroy()
+	{
+		AdColony.OnVideoFinished -= VideoFinished;
+	}
+
 	internal static void SetUpAdColony()
 	{
 		if(!Application.isEditor)
@@ -111,7 +116,7 @@ public class VideoAdManager : MonoBehaviour
 			}
 			#if UNITY_IPHONE
 			string AppStore = "iosexclusive";
-			#elif UNITY_ANDROID
+			#else
 			#if UNITY_XBOX360
 			string AppStore = "amazonkindle";
 			#else

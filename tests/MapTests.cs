@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -82,6 +84,26 @@ public class MapTests : TestHost
         Click(Marker("112"));
         Assert.Equal(112, m_game.m_levelNo);
         Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void APatchedMapWithFractionalPlacesIsReadTheSameOnACommaDecimalDevice()
+    {
+        string patch = Path.Combine(Application.dataPath, "patch");
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        Directory.CreateDirectory(patch);
+        try
+        {
+            File.WriteAllText(Path.Combine(patch, "level_map.txt"), "111,-300.5,-200.25\n");
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            OpenMap();
+            Assert.Equal(new Vector3(-300.5f, -200.25f, 0), Marker("111").transform.localPosition);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+            Directory.Delete(patch, true);
+        }
     }
 
     [Fact]
