@@ -219,7 +219,7 @@ public class FacebookManager : MonoBehaviour {
 			CallFBLogout();
 			return;
 		}
-		else if (!String.IsNullOrEmpty(result.Text))
+		else
 		{
 			Common.logDebug("Success Response:'" + result.Text+"'");
 			Boomlagoon.JSON.JSONObject json = Boomlagoon.JSON.JSONObject.Parse(result.Text);
