@@ -64,15 +64,15 @@ public class AntiBossSpellComponent
     /// Returns false once the phase time passes EndTime, after it has destroyed its root; the
     /// caller must then drop it.
     /// </summary>
-    internal bool update(float m_phaseProgress, SpellPhase currentPhase)
+    internal bool update(float phaseProgress, SpellPhase currentPhase)
     {
-        if (m_phaseProgress > m_componentTemplate.EndTime)
+        if (phaseProgress > m_componentTemplate.EndTime)
         {
             Destroy();
             return false;
         }
 
-        if (!m_active && m_phaseProgress >= m_componentTemplate.StartTime)
+        if (!m_active && phaseProgress >= m_componentTemplate.StartTime)
         {
             m_componentRoot.SetActive(true);
             m_active = true;

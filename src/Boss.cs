@@ -57,7 +57,7 @@ public class Boss
         set { m_bossWon = value; }
     }
 
-    private float m_nextDesisionTime;
+    private float m_nextDecisionTime;
     private int m_hitpoints;
 
     private AudioSource m_bossSFX;
@@ -212,7 +212,7 @@ public class Boss
         switch (m_currentActivity)
         {
             case BossActivity.Waiting:
-                if (bossGameTime > m_nextDesisionTime)
+                if (bossGameTime > m_nextDecisionTime)
                 {
                     setTargetSlot(bossGameTime);
                 }
@@ -249,12 +249,12 @@ public class Boss
                     }
 
                     //  Wait between actions
-                    m_nextDesisionTime = bossGameTime + UnityEngine.Random.Range(m_currentBossLevelTemplate.MinWait, m_currentBossLevelTemplate.MaxWait);
+                    m_nextDecisionTime = bossGameTime + UnityEngine.Random.Range(m_currentBossLevelTemplate.MinWait, m_currentBossLevelTemplate.MaxWait);
                 }
                 else
                 {
                     //  Wait between actions
-                    m_nextDesisionTime = bossGameTime + UnityEngine.Random.Range(MIN_ATTACK_WAIT, MAX_ATTACK_WAIT);
+                    m_nextDecisionTime = bossGameTime + UnityEngine.Random.Range(MIN_ATTACK_WAIT, MAX_ATTACK_WAIT);
                 }
 
                 m_currentActivity = BossActivity.Waiting;
@@ -312,7 +312,7 @@ public class Boss
         switch (m_currentActivity)
         {
             case BossActivity.Waiting:
-                if (m_nextDesisionTime < bossGameTime)
+                if (m_nextDecisionTime < bossGameTime)
                 {
                     m_speed = 0f;
                     if (!m_game.m_tutorialManager.m_bossCantMove)
@@ -325,7 +325,7 @@ public class Boss
             case BossActivity.Moving:
                 // A new target can be chosen before the current one is reached once the decision
                 // time passes, so wandering keeps changing direction.
-                if (m_nextDesisionTime < bossGameTime && !m_game.m_tutorialManager.m_bossCantMove)
+                if (m_nextDecisionTime < bossGameTime && !m_game.m_tutorialManager.m_bossCantMove)
                 {
                     MoveToRandomTarget(bossGameTime);
                 }
@@ -339,12 +339,12 @@ public class Boss
                     {
                         m_currentActivity = BossActivity.Defending;
                         m_animator.SetTrigger("Block");
-                        m_nextDesisionTime = bossGameTime + BLOCK_TIME;
+                        m_nextDecisionTime = bossGameTime + BLOCK_TIME;
                     }
                     else
                     {
                         m_currentActivity = BossActivity.Waiting;
-                        m_nextDesisionTime = bossGameTime + UnityEngine.Random.Range(MIN_WAIT_LENGTH, MAX_WAIT_LENGTH);
+                        m_nextDecisionTime = bossGameTime + UnityEngine.Random.Range(MIN_WAIT_LENGTH, MAX_WAIT_LENGTH);
                     }
 
                     m_gameObject.transform.localPosition = m_targetPosition;
@@ -382,7 +382,7 @@ public class Boss
                 break;
 
             case BossActivity.Defending:
-                if (m_nextDesisionTime < bossGameTime)
+                if (m_nextDecisionTime < bossGameTime)
                 {
                     m_speed = 0f;
                     MoveToRandomTarget(bossGameTime);
@@ -405,7 +405,7 @@ public class Boss
             m_targetPosition = newTarget;
             // Squaring a value from 1 to 2 gives a 1 to 4 second delay, skewed toward shorter
             // waits.
-            m_nextDesisionTime = bossGameTime + Mathf.Pow(UnityEngine.Random.Range(MIN_DIRECTION_CHANGE_TIME, MAX_DIRECTION_CHANGE_TIME), 2f);
+            m_nextDecisionTime = bossGameTime + Mathf.Pow(UnityEngine.Random.Range(MIN_DIRECTION_CHANGE_TIME, MAX_DIRECTION_CHANGE_TIME), 2f);
         }
     }
 
@@ -423,12 +423,12 @@ public class Boss
         m_currentActivity = BossActivity.Moving;
     }
 
-    internal void StartAttackRun(float m_bossGameTime)
+    internal void StartAttackRun(float bossGameTime)
     {
         m_currentBehaviour = BossBehaviour.Attack;
     }
 
-    internal void PrepareDefence(float m_bossGameTime, bool gotoCentre)
+    internal void PrepareDefence(float bossGameTime, bool gotoCentre)
     {
         if (gotoCentre)
         {
@@ -439,7 +439,7 @@ public class Boss
         m_currentBehaviour = BossBehaviour.PrepareDefence;
     }
 
-    internal void StartDefence(float m_bossGameTime)
+    internal void StartDefence(float bossGameTime)
     {
         m_currentBehaviour = BossBehaviour.Defence;
     }
@@ -478,7 +478,7 @@ public class Boss
         if (m_currentActivity != BossActivity.Defending)
         {
             m_hitpoints--;
-            m_progBossHealth.value = (float)m_hitpoints / (float)(m_currentBossLevelTemplate.HitPoints);
+            m_progBossHealth.value = (float)m_hitpoints / m_currentBossLevelTemplate.HitPoints;
             // Death is checked only at exactly 0. Further hits after death still lower the count
             // and the bar, but do not trigger death again.
             if (m_hitpoints == 0)

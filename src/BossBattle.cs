@@ -22,7 +22,7 @@ public class BossBattle {
     Vector3 DEFAULT_CAMERA_POS = new Vector3(0, 1.9f, 2.5f);
     Vector3 DEFAULT_CAMERA_ANGLE = new Vector3(10, -180, 0);
     Vector3 COUNTER_CAMERA_POS = new Vector3(0,1.7f,2.5f);
-    Vector3 COUNTER_CAMREA_ANGLE = new Vector3(0,-180,0);
+    Vector3 COUNTER_CAMERA_ANGLE = new Vector3(0,-180,0);
     internal static bool BossEnabled=true;
     float m_bossGameTime;
     private float m_currentPhaseStart;
@@ -125,7 +125,7 @@ internal float SpellCharge {
         // the health bar fades in.
         if (PrepareCounterPhase) {
             m_game.CameraMountBoss.transform.localPosition = Vector3.Lerp(DEFAULT_CAMERA_POS, COUNTER_CAMERA_POS, (m_bossGameTime - m_currentPhaseStart) / m_currentPhaseLength);
-            m_game.CameraMountBoss.transform.localEulerAngles = Vector3.Lerp(DEFAULT_CAMERA_ANGLE, COUNTER_CAMREA_ANGLE, (m_bossGameTime - m_currentPhaseStart) / m_currentPhaseLength);
+            m_game.CameraMountBoss.transform.localEulerAngles = Vector3.Lerp(DEFAULT_CAMERA_ANGLE, COUNTER_CAMERA_ANGLE, (m_bossGameTime - m_currentPhaseStart) / m_currentPhaseLength);
             m_boss.ProgBossHealth.alpha = (m_bossGameTime-m_currentPhaseStart)/m_currentPhaseLength ;
         } else if (BossAttackPhase) {
             // At most one glance every 3 s. After that, each frame has a 2 in 1000 chance, split
@@ -146,7 +146,7 @@ internal float SpellCharge {
             // Reverse of the prepare-counter blend. It runs only before the second and third
             // attacks.
             m_game.CameraMountBoss.transform.localPosition = Vector3.Lerp( COUNTER_CAMERA_POS, DEFAULT_CAMERA_POS, (m_bossGameTime - m_currentPhaseStart) / m_currentPhaseLength);
-            m_game.CameraMountBoss.transform.localEulerAngles = Vector3.Lerp( COUNTER_CAMREA_ANGLE, DEFAULT_CAMERA_ANGLE, (m_bossGameTime - m_currentPhaseStart) / m_currentPhaseLength);
+            m_game.CameraMountBoss.transform.localEulerAngles = Vector3.Lerp( COUNTER_CAMERA_ANGLE, DEFAULT_CAMERA_ANGLE, (m_bossGameTime - m_currentPhaseStart) / m_currentPhaseLength);
             m_boss.ProgBossHealth.alpha = 1 - (m_bossGameTime - m_currentPhaseStart) / m_currentPhaseLength;
             
         }

@@ -3,9 +3,9 @@ using UnityEngine;
 public class BossBattleManager : MonoBehaviour {
     internal static bool BossEnabled = true;
 
-public UnityEngine.GameObject m_TokensLabel;
-public UnityEngine.GameObject m_LevelLabel;
-public UnityEngine.GameObject m_BossBattleButton;
+public GameObject m_TokensLabel;
+public GameObject m_LevelLabel;
+public GameObject m_BossBattleButton;
 private UILabel m_lblTokens;
 private UILabel m_lblLevel;
 private UIButton m_btnBossBattle;

@@ -88,8 +88,6 @@ public class BossLevelMarker : LevelMarker {
 	{
 		Common.logDebug("BossLevelMarker::RefreshAppearance");
 		base.RefreshAppearance();
-        // requestUnlock is computed but not used.
-        bool requestUnlock = (MapEntry.Category == LevelMapEntry.LevelCategory.Gated);
         bool inReach = (ReachedThisLevel && Unlocked);
 
         if (m_levelBackground != null)

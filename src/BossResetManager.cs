@@ -38,11 +38,10 @@ public class BossResetManager : MonoBehaviour {
             // stays false and the countdown stays hidden.
             if (SavedGameState.BossLevelUnlocked > 0) {
                 m_request = (HttpWebRequest)WebRequest.Create(TimeUrl);
-                System.Net.Cache.HttpRequestCachePolicy semiNoCachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
-                m_request.CachePolicy = semiNoCachePolicy;
+                m_request.CachePolicy = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
                 // The response is handled asynchronously by FinishWebRequest, which receives this
                 // manager as the async state.
-                IAsyncResult result = (IAsyncResult)m_request.BeginGetResponse(new System.AsyncCallback(FinishWebRequest), this);
+                m_request.BeginGetResponse(new AsyncCallback(FinishWebRequest), this);
                 // Stamped only when a request is sent, so the next check follows 30 minutes later
                 // or a clock moved back, and a locked boss level is checked again until unlocked.
                 WebServiceManager.m_lastTimeCheck = DateTime.Now;
@@ -79,7 +78,7 @@ public class BossResetManager : MonoBehaviour {
             // Shown as HH:MM:SS, so 3 h 5 min 9 s reads 03:05:09.
             m_lblTimeRemaining.text = remainingTime.Hours.ToString().PadLeft(2, '0') + ":" + remainingTime.Minutes.ToString().PadLeft(2, '0') + ":" + remainingTime.Seconds.ToString().PadLeft(2, '0');
             if(m_resetDue) {
-                resetBossBattle(System.DateTime.Now + m_timeDiff);
+                resetBossBattle(DateTime.Now + m_timeDiff);
                 m_resetDue = false;
             }
         }
@@ -121,7 +120,7 @@ public class BossResetManager : MonoBehaviour {
                 }
                 // Offset of the server clock from the device clock. For example, server 12:00:30
                 // against device 12:00:00 gives +30 s, which Update adds to DateTime.Now.
-                manager.m_timeDiff = serverTime -System.DateTime.Now;
+                manager.m_timeDiff = serverTime -DateTime.Now;
             }
             response.Close();
         } catch (Exception e) {
@@ -138,9 +137,9 @@ public class BossResetManager : MonoBehaviour {
         Common.logDebug("Reset Due " + reset);
         SavedGameState.DateBossReset = reset;
         SavedGameState.BossLevel = 0;
-        // Each reset grants 10 tokens, capped at BossBattle.MaxTokenAmount. For example, 45 tokens
-        // become 50.
-        SavedGameState.BossTokens+= 10;
+        // Each reset grants BossBattle.DefaultTokenAmount tokens, capped at BossBattle.MaxTokenAmount.
+        // For example, 45 tokens become 50.
+        SavedGameState.BossTokens+= BossBattle.DefaultTokenAmount;
         if(SavedGameState.BossTokens > BossBattle.MaxTokenAmount) {
             SavedGameState.BossTokens = BossBattle.MaxTokenAmount;
         }

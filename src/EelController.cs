@@ -33,10 +33,10 @@ public class EelController : MonoBehaviour
             bool leftToRight;
             
             // generate random middle
-            middle = UnityEngine.Random.Range(0,2+1);
+            middle = UnityEngine.Random.Range(0, 3);
             
             // generate left to right
-            leftToRight = UnityEngine.Random.Range(0,1+1) == 1 ? true : false;
+            leftToRight = UnityEngine.Random.Range(0, 2) == 1;
             
             // Integer Random.Range excludes its maximum, so middle is 0-2 for low, mid and top,
             // and the direction is 0 or 1. State names must match the Animator states exactly.
