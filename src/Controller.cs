@@ -70,7 +70,7 @@ public class Controller : MonoBehaviour {
     void OnGUI()
     {
         // Layout is designed for a width of 1024. A 2048-wide screen scales everything by 2.
-        float counterScale = (float)Screen.width / 1024.0f;
+        float counterScale = Screen.width / 1024.0f;
         GUI.matrix = Matrix4x4.Scale(counterScale * Vector3.one);
 
         

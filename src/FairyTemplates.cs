@@ -133,12 +133,12 @@ public class FairyTemplateManager
         TextAsset fairyTemplatesText = Resources.Load<TextAsset>("textfiles/fairies");
 
         StringReader sr = new StringReader(fairyTemplatesText.text);    
-        string sectionTemplateString = sr.ReadToEnd();        
+        string fairiesJsonText = sr.ReadToEnd();        
        
         // convert to JSON        
-        JSONObject sectionTemplateObj = JSONObject.Parse(sectionTemplateString);
+        JSONObject fairiesJson = JSONObject.Parse(fairiesJsonText);
 
-        JSONArray fairiesArray = sectionTemplateObj.GetArray("fairies");
+        JSONArray fairiesArray = fairiesJson.GetArray("fairies");
         
         for (int i=0; i<fairiesArray.Length; i++)
         {

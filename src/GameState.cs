@@ -56,7 +56,7 @@ public class GameState
 	public int BossUnlocked;
 	public int BossTokens;
 	public int BossLevel;
-	public System.DateTime DateBossReset;
+	public DateTime DateBossReset;
 		
 	public int HighestFailedLevel;
 		
@@ -345,8 +345,7 @@ public class GameState
 	
 	private bool DefaultQuality()
 	{
-		bool retval = true;
-		return retval;
+		return true;
 	}
 	
 	public string ToJSON()

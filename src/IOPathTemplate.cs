@@ -69,15 +69,15 @@ public class IOPathTemplate
 		else
 			m_difficulty = 0.5f;
 		
-		string[] parts2 = m_pathString.Split(new char[1]{','},System.StringSplitOptions.RemoveEmptyEntries);
+		string[] chunkDefinitions = m_pathString.Split(new char[1]{','},System.StringSplitOptions.RemoveEmptyEntries);
 		
 		m_totalLength = 0f;
 
 		// Each chunk starts where the previous ones end, so "U,R2,D" gives start times 0, 0.5 and
 		// 2.5 and a total length of 3.
-		for(int i = 0; i < parts2.Length; i++)
+		for(int i = 0; i < chunkDefinitions.Length; i++)
 		{
-			IOPathChunk chunk = new IOPathChunk(m_totalLength, parts2[i]);
+			IOPathChunk chunk = new IOPathChunk(m_totalLength, chunkDefinitions[i]);
 			m_totalLength += chunk.m_duration;
 				
 			m_pathChunks.Add(chunk);

@@ -227,11 +227,11 @@ public class IOTemplatesManager
 		StringReader sr = new StringReader(ta.text);
 		string code = sr.ReadToEnd();		
 		JSONObject root = JSONObject.Parse(code);
-		JSONArray ta2 = root.GetArray("templates");
+		JSONArray templatesArray = root.GetArray("templates");
 		
-		for(int i = 0; i < ta2.Length; i++)
+		for(int i = 0; i < templatesArray.Length; i++)
 		{
-			m_IOTemplates.Add(new IOTemplate(ta2[i].Obj));
+			m_IOTemplates.Add(new IOTemplate(templatesArray[i].Obj));
 		}
 	}
 

@@ -484,7 +484,7 @@ public class InteractiveObject
 		int newDir = m_nextChunk.m_dir;
 
 		if(newDir == 0)
-			newDir = UnityEngine.Random.Range(1,5);
+			newDir = Random.Range(1,5);
 		
 		m_lastUpdate = gameTime;
 		

@@ -226,7 +226,7 @@ public class Level
     {
 
         TrackPath oldPath = m_paths[oldPathID];
-        TrackPath newPath = new TrackPath(oldPath.getJSON().Obj, (FairyTemplate)null);
+        TrackPath newPath = new TrackPath(oldPath.getJSON().Obj, null);
         // The copy gets the next free index as its ID, overriding whatever ID the serialized path
         // carried.
         newPath.PathID = m_paths.Count;

@@ -231,7 +231,7 @@ public class Section
 
     public JSONValue getJSON()
     {
-        JSONObject esect = new Boomlagoon.JSON.JSONObject();
+        JSONObject esect = new JSONObject();
         esect.Add("sectionTemplate", (double)m_sectionTemplate.m_id);
         JSONArray eslices = new JSONArray();
         for (int i = 0; i < m_slices.Length; i++)

@@ -165,9 +165,9 @@ public class Slice {
         calculateBlockGrid();
         return allowUpdate;
     }
-    public bool updateSlotPathID(int m_selectedIndex, int newPathID) {
-        if (m_interactiveObjects[m_selectedIndex] != null) {
-            m_interactiveObjects[m_selectedIndex].IOPathTemplate = Common.IOPathTemplatesManager.getTemplate(newPathID);
+    public bool updateSlotPathID(int slotno, int newPathID) {
+        if (m_interactiveObjects[slotno] != null) {
+            m_interactiveObjects[slotno].IOPathTemplate = Common.IOPathTemplatesManager.getTemplate(newPathID);
             return true;
         }
         return false;
@@ -242,11 +242,11 @@ public class Slice {
     /// </summary>
     public void FlipHorizontally() {
         deleteChildren();
-        int[] oldSlots = new int[9];
+        int[] flippedTemplateIds = new int[9];
         IOPathTemplate[] iopts = new IOPathTemplate[9]; 
         for (int slotY = 0; slotY < 3; slotY++) {
             for (int slotX = 0; slotX < 3; slotX++) {
-                int newSlot = 3 - (slotX + 1);
+                int newSlotX = 3 - (slotX + 1);
                 int oldSlot = slotX + slotY * 3;
                 int templateId = 0;
                 IOPathTemplate iopt = null;
@@ -254,12 +254,12 @@ public class Slice {
                     templateId = m_interactiveObjects[oldSlot].InteractiveObjectTemplate.FlippedHorizontally;
                     iopt = m_interactiveObjects[oldSlot].IOPathTemplate;
                 }
-                oldSlots[newSlot + slotY * 3] = templateId ;
-                iopts[newSlot + slotY * 3] = iopt;
+                flippedTemplateIds[newSlotX + slotY * 3] = templateId ;
+                iopts[newSlotX + slotY * 3] = iopt;
             }
         }
         for (int i = 0; i < 9; i++) {
-            m_interactiveObjects[i] = new InteractiveObject(m_sliceRoot, Common.IOTemplatesManager.getTemplate(oldSlots[i]), iopts[i], i, null);
+            m_interactiveObjects[i] = new InteractiveObject(m_sliceRoot, Common.IOTemplatesManager.getTemplate(flippedTemplateIds[i]), iopts[i], i, null);
         }
         calculateBlockGrid();
     }

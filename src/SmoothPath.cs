@@ -22,12 +22,12 @@ public class SmoothPath
     public Vector2 Interpolate(float distance)
     {
         int maxIndex = controlPoints.Length - 1;
-        int index1 = (int)Mathf.Clamp(distance, 0, (float)maxIndex);
-        int index2 = (int)Mathf.Clamp(distance + 1, 0, (float)maxIndex);
+        int index1 = (int)Mathf.Clamp(distance, 0, maxIndex);
+        int index2 = (int)Mathf.Clamp(distance + 1, 0, maxIndex);
         
         Vector2 point1 = controlPoints[index1];
         Vector2 point2 = controlPoints[index2];
-        float between = Mathf.Clamp(distance, 0, (float)maxIndex) - index1;
+        float between = Mathf.Clamp(distance, 0, maxIndex) - index1;
         float inverse = 1f - between;
 
         return point1 * inverse + point2 * between;

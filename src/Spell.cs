@@ -53,11 +53,11 @@ public class SpellComponent {
     /// Returns false once the component has been destroyed, so the caller drops it. During wind-up
     /// it follows its bone each frame after activation.
     /// </summary>
-    internal bool update(float m_phaseProgress, SpellPhase currentPhase) {
-        if (m_phaseProgress > m_componentTemplate.EndTime) {
+    internal bool update(float phaseProgress, SpellPhase currentPhase) {
+        if (phaseProgress > m_componentTemplate.EndTime) {
             Destroy();
             return false;
-        } else if (!m_active && m_phaseProgress >= m_componentTemplate.StartTime) {
+        } else if (!m_active && phaseProgress >= m_componentTemplate.StartTime) {
             m_componentRoot.SetActive(true);
             m_active = true;
         } else if (m_active && m_bone != null && currentPhase == SpellPhase.WindUp) {
@@ -98,7 +98,7 @@ public class SpellComponent {
 /// destroyed.
 /// </summary>
 public class Spell {
-    GameObject m_sliceRoot;
+    GameObject m_spellRoot;
     Game m_game;
     SpellTemplate m_spellTemplate;
     CoursePosition m_postition;
@@ -113,12 +113,12 @@ public class Spell {
         m_spellTemplate = spellTemplate;
         m_game = game;
         m_repeatSpell = repeatSpell;
-        m_sliceRoot = new GameObject("Spell Root");
-        m_audioSource = m_sliceRoot.AddComponent<AudioSource>();
+        m_spellRoot = new GameObject("Spell Root");
+        m_audioSource = m_spellRoot.AddComponent<AudioSource>();
         m_audioSource.rolloffMode = AudioRolloffMode.Linear;
-        m_sliceRoot.transform.parent = parent.transform;
-        m_sliceRoot.transform.localPosition = startPoint.PlanePosition;
-        m_sliceRoot.transform.localEulerAngles = new Vector3(0, startPoint.PlaneAngle, 0);
+        m_spellRoot.transform.parent = parent.transform;
+        m_spellRoot.transform.localPosition = startPoint.PlanePosition;
+        m_spellRoot.transform.localEulerAngles = new Vector3(0, startPoint.PlaneAngle, 0);
         // startNewPhase runs before the position and target are stored. Wind-up components are
         // updated with the previous phase progress, which is 0 only on a new spell.
         startNewPhase(SpellPhase.WindUp);
@@ -134,7 +134,7 @@ public class Spell {
             case SpellPhase.WindUp:
                 Common.logDebug("starting windup");
                 for (int i = 0; i < m_spellTemplate.WindupComponents.Count; i++) {
-                    SpellComponent sc = new SpellComponent(m_game.m_fairyTemplate, m_sliceRoot, m_spellTemplate.WindupComponents[i]);
+                    SpellComponent sc = new SpellComponent(m_game.m_fairyTemplate, m_spellRoot, m_spellTemplate.WindupComponents[i]);
                     sc.update(m_phaseProgress, newPhase);
                     m_components.Add(sc); 
                 }
@@ -163,7 +163,7 @@ public class Spell {
                 }
                 m_phaseProgress = 0;
                 for (int i = 0; i < m_spellTemplate.ProjectileComponents.Count; i++) {
-                    SpellComponent sc = new SpellComponent(m_game.m_fairyTemplate, m_sliceRoot, m_spellTemplate.ProjectileComponents[i]);
+                    SpellComponent sc = new SpellComponent(m_game.m_fairyTemplate, m_spellRoot, m_spellTemplate.ProjectileComponents[i]);
                     sc.update(m_phaseProgress, newPhase);
                     m_components.Add(sc); 
                 }
@@ -181,7 +181,7 @@ public class Spell {
                 }
                 m_phaseProgress = 0;
                 for (int i = 0; i < m_spellTemplate.ImpactComponents.Count; i++) {
-                    SpellComponent sc = new SpellComponent(m_game.m_fairyTemplate, m_sliceRoot,  m_spellTemplate.ImpactComponents[i]);
+                    SpellComponent sc = new SpellComponent(m_game.m_fairyTemplate, m_spellRoot,  m_spellTemplate.ImpactComponents[i]);
                     sc.update(m_phaseProgress, newPhase);
                     m_components.Add(sc);
                     // Impact effects are placed at the target offset, drawn slightly towards the
@@ -205,12 +205,12 @@ public class Spell {
                 // from where it started.
                 if (m_phaseProgress > m_spellTemplate.WindUpLength) {
                     m_postition = new CoursePosition(casterPos);
-                    m_sliceRoot.transform.position = casterPos.PlanePosition;
-                    m_sliceRoot.transform.localEulerAngles = new Vector3(0, casterPos.PlaneAngle, 0);
+                    m_spellRoot.transform.position = casterPos.PlanePosition;
+                    m_spellRoot.transform.localEulerAngles = new Vector3(0, casterPos.PlaneAngle, 0);
                     startNewPhase(SpellPhase.Projectile);
                 } else {
                     if (level.updateCourseSection(m_postition) == TrackPath.UpdateState.ReachedPortal) {
-                        GameObject.Destroy(m_sliceRoot);
+                        GameObject.Destroy(m_spellRoot);
                         return false;
                     }
                     for (int i = m_components.Count - 1; i >= 0; i--) {
@@ -218,8 +218,8 @@ public class Spell {
                             m_components.RemoveAt(i);
                         }
                     }
-                    m_sliceRoot.transform.position = casterPos.PlanePosition;
-                    m_sliceRoot.transform.localEulerAngles = new Vector3(0, casterPos.PlaneAngle, 0);
+                    m_spellRoot.transform.position = casterPos.PlanePosition;
+                    m_spellRoot.transform.localEulerAngles = new Vector3(0, casterPos.PlaneAngle, 0);
                 }
                 break;
             case SpellPhase.Projectile:
@@ -229,11 +229,11 @@ public class Spell {
                 // The projectile is dropped at a portal or once it gets more than 145 units ahead
                 // of the caster.
                 if (level.updateCourseSection(m_postition) == TrackPath.UpdateState.ReachedPortal || m_postition.TotalProgress - casterPos.TotalProgress > 145) {
-                    GameObject.Destroy(m_sliceRoot);
+                    GameObject.Destroy(m_spellRoot);
                     return false;
                 }
-                m_sliceRoot.transform.position = m_postition.PlanePosition;
-                m_sliceRoot.transform.localEulerAngles = new Vector3(0, m_postition.PlaneAngle, 0);
+                m_spellRoot.transform.position = m_postition.PlanePosition;
+                m_spellRoot.transform.localEulerAngles = new Vector3(0, m_postition.PlaneAngle, 0);
                 for (int i = m_components.Count - 1; i >= 0; i--) {
                     if (!m_components[i].update(m_phaseProgress, m_phase)) {
                         m_components.RemoveAt(i);
@@ -248,7 +248,7 @@ public class Spell {
                 break;
             case SpellPhase.Impact:
                 if (m_phaseProgress > m_spellTemplate.ImpactLength) {
-                    GameObject.Destroy(m_sliceRoot);
+                    GameObject.Destroy(m_spellRoot);
                     return false;
                 } else {
                     for (int i = m_components.Count - 1; i >= 0; i--) {

@@ -14,7 +14,7 @@ public class TapHandler : MonoBehaviour
 		    RaycastHit hitInfo;
 		    Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 		    if (Physics.Raycast(ray, out hitInfo, 100f)) {
-		        GameObject item = hitInfo.transform.gameObject as GameObject;
+		        GameObject item = hitInfo.transform.gameObject;
 				if (TappableTag == string.Empty || TappableTag == item.tag) {
 					Common.logDebug("tapped " + item.name);
 		        	MonoBehaviour inst = System.Array.Find(item.GetComponents<MonoBehaviour>(), m => m.GetType().GetMethod(MethodToCall, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null);

@@ -71,7 +71,7 @@ public class TutorialTemplate
 		get { return m_EventTutorials; }
 		set { m_EventTutorials = value; }
 	}
-	public TutorialTemplate.RepeatMode CanRepeat
+	public RepeatMode CanRepeat
 	{
 		get { return m_canRepeat; }
 		set { m_canRepeat = value; }

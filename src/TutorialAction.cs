@@ -105,7 +105,7 @@ public class TutorialAction
 				break;
 			}
 		}
-		else if(gameMode!=Game.GameMode.Paused && m_hidden==true && m_tutorialActionTemplate.HideOnPause)
+		else if(gameMode!=Game.GameMode.Paused && m_hidden && m_tutorialActionTemplate.HideOnPause)
 		{
 			Common.logDebug("unhide");
 			m_hidden=false;

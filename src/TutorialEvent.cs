@@ -111,7 +111,7 @@ public class TutorialEventTemplate
 					}
 					break;
 				case TutorialCondition.ConditionType.HasNotPlayed:
-					if(hasPlayed==true)
+					if(hasPlayed)
 					{
 						valid=false;
 					}
@@ -235,17 +235,17 @@ public class TutorialEvent
 						}
 						break;
 					case TutorialCondition.ConditionType.SwitchGameMode:
-						bool inqueue2 = false;
+						bool modeChangeInQueue = false;
 						for(int j=0;j<eventQueue.Count;j++)
 						{
 							string[] parts = eventQueue[j].Split('=');
 							if(parts[0].Equals("ChangedGameMode") && parts[1].Equals(m_tutorialEventTemplate.EndConditions[i].GameMode.ToString()))
 							{
-								inqueue2 = true;
+								modeChangeInQueue = true;
 								break;
 							}
 						}
-						if(inqueue2==false)
+						if(modeChangeInQueue==false)
 						{
 							completed = false;
 						}
