@@ -45,18 +45,18 @@ public class Game : MonoBehaviour
     private float[] SLOW_DOWN_BOOSTS = new float[] { 8.0f,8.0f,8.0f,8.0f};
 
     private int m_desiredCharXSlot = 1;
-    private int m_desiredcharYSlot = 1;
+    private int m_desiredCharYSlot = 1;
 
     public int DesiredCharSlot
     {
         // The 3x3 lane grid is flattened row by row: slot = x + y*3, so 0..8 with 4 as the centre.
         // The setter splits it back, for example 5 gives x=2, y=1. Values outside 0..8 are not
         // clamped here.
-        get { return m_desiredCharXSlot + m_desiredcharYSlot * 3; }
+        get { return m_desiredCharXSlot + m_desiredCharYSlot * 3; }
         set
         {
             m_desiredCharXSlot = value % 3;
-            m_desiredcharYSlot = value / 3;
+            m_desiredCharYSlot = value / 3;
         }
     }
     public CoursePosition m_playerCoursePosition;
@@ -299,7 +299,7 @@ public class Game : MonoBehaviour
         }
 
         m_unlitTextured = Shader.Find("Self-Illumin/Diffuse");
-        m_lblNumberMaster = UnityEngine.Resources.Load<GameObject>("lblNumber");
+        m_lblNumberMaster = Resources.Load<GameObject>("lblNumber");
         m_TransparentShader = Shader.Find("Transparent/Diffuse");
         m_bossTemplateManager = new BossTemplateManager();
     }
@@ -362,7 +362,7 @@ public class Game : MonoBehaviour
                     {
                         m_btnSpells[i].gameObject.SetActive(true);
                     }
-                    m_BossSpell.gameObject.SetActive(false);
+                    m_BossSpell.SetActive(false);
                 }
 
 
@@ -398,10 +398,10 @@ public class Game : MonoBehaviour
                     m_btnSpells[i].gameObject.SetActive(false);
                 }
 
-                bool[] stars = SavedGameState.GetStarsForLevel(m_levelNo.ToString());
+                bool[] pausedStars = SavedGameState.GetStarsForLevel(m_levelNo.ToString());
                 for(int i=0;i<3;i++)
                 {
-                    if(stars[i])
+                    if(pausedStars[i])
                     {
                         m_imgStar[i].enabled=true;
                     }
@@ -427,11 +427,11 @@ public class Game : MonoBehaviour
                     paddedWrappedText(m_lblStar[i],challengeText,4);
                 }
 
-                GameObject gemNew = GameObject.Find("GameController/UI Root/Pause Menu/imgRewardPanel/imgGemNew/lblGemsNew");
-                gemNew.GetComponent<UILabel>().text = m_lblGems.text;
+                GameObject pausedGemsNew = GameObject.Find("GameController/UI Root/Pause Menu/imgRewardPanel/imgGemNew/lblGemsNew");
+                pausedGemsNew.GetComponent<UILabel>().text = m_lblGems.text;
 
-                UILabel level = GameObject.Find("GameController/UI Root/Pause Menu/imgChallengeBackground/lblLevelName").GetComponent<UILabel>();
-                level.text = string.Format(Localization.Get("CHAL_SCR_LEVEL_NO"), m_levelLabel);
+                UILabel pausedLevelName = GameObject.Find("GameController/UI Root/Pause Menu/imgChallengeBackground/lblLevelName").GetComponent<UILabel>();
+                pausedLevelName.text = string.Format(Localization.Get("CHAL_SCR_LEVEL_NO"), m_levelLabel);
                 playMusic("Challenge and Pause Screen Music 1", false);
                 if (m_inBossBattle || m_bossInLevel)
                 {
@@ -481,13 +481,13 @@ public class Game : MonoBehaviour
 				setGameCameras();
 				resetStartPoint();
 				m_pregameFlythrough.resetPos();
-                m_pregameFlythrough.setLookAt(new Vector3(0, m_playerCoursePosition.GridOffset.y, 56.4f));
+                m_pregameFlythrough.setLookAt(new Vector3(0, m_playerCoursePosition.GridOffset.y, Common.START_OFFSET));
                 updateLevel();
 
-                bool[] stars2 = SavedGameState.GetStarsForLevel(m_levelNo.ToString());
+                bool[] challengeStars = SavedGameState.GetStarsForLevel(m_levelNo.ToString());
                 for (int i = 0; i < 3; i++)
                 {
-                    if (stars2[i])
+                    if (challengeStars[i])
                     {
                         m_imgStar[i].enabled = true;
                     }
@@ -509,14 +509,14 @@ public class Game : MonoBehaviour
                     paddedWrappedText(m_lblStar[i],challengeText,4);
                 }
 
-                UILabel level2 = GameObject.Find("GameController/UI Root/Pause Menu/imgChallengeBackground/lblLevelName").GetComponent<UILabel>();
+                UILabel challengeLevelName = GameObject.Find("GameController/UI Root/Pause Menu/imgChallengeBackground/lblLevelName").GetComponent<UILabel>();
                 if(m_level.HasBossBattle)
                 {
-                    level2.text = "Tritannus "+(SavedGameState.BossLevel+1).ToString();
+                    challengeLevelName.text = "Tritannus "+(SavedGameState.BossLevel+1).ToString();
                 }
                 else
                 {
-                    level2.text = string.Format(Localization.Get("CHAL_SCR_LEVEL_NO"), m_levelLabel);
+                    challengeLevelName.text = string.Format(Localization.Get("CHAL_SCR_LEVEL_NO"), m_levelLabel);
                 }
                     
                 // Each fresh attempt starts with START_LIVES. Bought lives are added after this.
@@ -595,12 +595,12 @@ public class Game : MonoBehaviour
                 m_starReveals.Clear();
                 m_starRevealCount = 0;
 
-                bool[] stars1 = SavedGameState.GetStarsForLevel(m_levelNo.ToString());
+                bool[] tallyStars = SavedGameState.GetStarsForLevel(m_levelNo.ToString());
                 for (int i = 0; i < 3; i++)
                 {
                     // Stars already saved stay lit. A star newly earned this run starts hidden and
                     // is queued for a timed reveal in updateGame.
-                    bool alreadyEarned = stars1[i];
+                    bool alreadyEarned = tallyStars[i];
 
                     if (alreadyEarned)
                     {
@@ -614,7 +614,7 @@ public class Game : MonoBehaviour
                         {
                             // The star is marked in the local array only. It is saved below, and
                             // only if the level was finished.
-                            stars1[i] = true;
+                            tallyStars[i] = true;
                            m_imgStar[i].enabled = false;
                             m_starReveals.Enqueue(i);
                         }
@@ -648,7 +648,7 @@ public class Game : MonoBehaviour
                 //save it
                 if (m_levelFinished)
                 {
-                    SavedGameState.SetStarsForLevel(m_levelNo.ToString(), stars1);
+                    SavedGameState.SetStarsForLevel(m_levelNo.ToString(), tallyStars);
 
                     // The highest level and the score post only advance on non-boss levels. The
                     // posted value is 1-based.
@@ -670,21 +670,20 @@ public class Game : MonoBehaviour
                     }
                 }
 
-                GameObject levelObj = GameObject.Find("GameController/UI Root/Pause Menu/imgChallengeBackground/lblLevelName");
-                UILabel level1 = levelObj.GetComponent<UILabel>();
+                UILabel tallyLevelName = GameObject.Find("GameController/UI Root/Pause Menu/imgChallengeBackground/lblLevelName").GetComponent<UILabel>();
                 if (m_levelFinished)
                 {
-                    level1.text = string.Format(Localization.Get("CHAL_SCR_LEVEL_COMP"), m_levelLabel);
+                    tallyLevelName.text = string.Format(Localization.Get("CHAL_SCR_LEVEL_COMP"), m_levelLabel);
 
 
                 }
                 else
                 {
-                    level1.text = string.Format(Localization.Get("CHAL_SCR_LEVEL_FAIL"), m_levelLabel);
+                    tallyLevelName.text = string.Format(Localization.Get("CHAL_SCR_LEVEL_FAIL"), m_levelLabel);
                 }
-                GameObject gemNew1 = GameObject.Find("GameController/UI Root/Pause Menu/imgRewardPanel/imgGemNew/lblGemsNew");
+                GameObject tallyGemsNew = GameObject.Find("GameController/UI Root/Pause Menu/imgRewardPanel/imgGemNew/lblGemsNew");
                 // The gem label is read before it is reset to "0" below.
-                gemNew1.GetComponent<UILabel>().text = "+ " + m_lblGems.text;
+                tallyGemsNew.GetComponent<UILabel>().text = "+ " + m_lblGems.text;
 
                 if(m_objTimerSummaryRoot.activeSelf)
                 {
@@ -714,7 +713,7 @@ public class Game : MonoBehaviour
                 m_objHudRoot.SetActive(true);
                 m_objShopPanel.SetActive(true);
                 m_objImgGemsBack.SetActive(false);
-                m_reviveTimer = 1.0f;
+                m_reviveTimer = DYING_TIME;
                 if (m_tutorialManager.m_freeRevive)
                 {
                     m_lblReviveCost.text = Localization.Get("REVIVE_FREE");
@@ -738,16 +737,16 @@ public class Game : MonoBehaviour
         bool enoughTokens = (!m_level.HasBossBattle || SavedGameState.BossTokens > 0);
 
 
-        UIButton btn1 = btnObject.GetComponent<UIButton>();
-        btn1.enabled = enoughTokens;
+        UIButton btn = btnObject.GetComponent<UIButton>();
+        btn.enabled = enoughTokens;
 
         if (enoughTokens)
         {
-            btn1.SetState(UIButtonColor.State.Normal, true);
+            btn.SetState(UIButtonColor.State.Normal, true);
         }
         else
         {
-            btn1.SetState(UIButtonColor.State.Disabled, true);
+            btn.SetState(UIButtonColor.State.Disabled, true);
         }
     }
 
@@ -945,7 +944,7 @@ public class Game : MonoBehaviour
         }
         else
         {
-            TextAsset levelAsset = UnityEngine.Resources.Load<TextAsset>("levels/level" + m_levelNo);
+            TextAsset levelAsset = Resources.Load<TextAsset>("levels/level" + m_levelNo);
             StringReader reader = new StringReader(levelAsset.text);
             contents = reader.ReadToEnd();
         }
@@ -983,7 +982,7 @@ public class Game : MonoBehaviour
     public void startLevel()
     {
         m_desiredCharXSlot = 1;
-        m_desiredcharYSlot = 1;
+        m_desiredCharYSlot = 1;
         m_gemsCollected = 0;
         m_lblGems.text = "0";
         m_gameTime = 0.0f;
@@ -1069,7 +1068,7 @@ public class Game : MonoBehaviour
         m_playerCoursePosition = new CoursePosition();
         // 56.4 is the start progress that the flythrough look-at point and the race-start timing
         // both assume.
-        m_playerCoursePosition.TotalProgress = 56.4f;
+        m_playerCoursePosition.TotalProgress = Common.START_OFFSET;
         // The character starts above the top lane and descends into place during the entry.
         m_playerCoursePosition.GridOffset = new Vector3(0.0f, 10.935f, 0.0f);
     }
@@ -1139,7 +1138,7 @@ public class Game : MonoBehaviour
             {
                 if (m_backgroundMusic.clip == null || m_backgroundMusic.clip.name != filename)
                 {
-                    m_backgroundMusic.clip = UnityEngine.Resources.Load<AudioClip>("SoundFX/Music/" + filename);
+                    m_backgroundMusic.clip = Resources.Load<AudioClip>("SoundFX/Music/" + filename);
                 }
                 m_backgroundMusic.Play();
 
@@ -1152,7 +1151,7 @@ public class Game : MonoBehaviour
             {
                 if (m_pauseMusic.clip == null || m_pauseMusic.clip.name != filename)
                 {
-                    m_pauseMusic.clip = UnityEngine.Resources.Load<AudioClip>("SoundFX/Music/" + filename);
+                    m_pauseMusic.clip = Resources.Load<AudioClip>("SoundFX/Music/" + filename);
                 }
                 m_pauseMusic.Play();
                 if (m_backgroundMusic != null)
@@ -1206,7 +1205,7 @@ public class Game : MonoBehaviour
 		m_objCharacter.transform.localEulerAngles = new Vector3(-5.0f, 0.0f, 0.0f);
 
 
-        m_objShield = (GameObject)Instantiate(UnityEngine.Resources.Load<GameObject>("Spells/" + m_fairyTemplate.Name + "/Shield"));
+        m_objShield = (GameObject)Instantiate(Resources.Load<GameObject>("Spells/" + m_fairyTemplate.Name + "/Shield"));
         m_objShield.transform.parent = m_objCharacter.transform;
         m_objShield.transform.localPosition = new Vector3(0.0f, 1.125f, 0.0f);
         
@@ -1306,10 +1305,10 @@ public class Game : MonoBehaviour
         // of section template 3 at the normal speed of 18. The pre-game timer is compared against
         // it, so the character stays still and hidden until that much countdown remains. It is
         // measured in the same units as m_preGameTimer.
-        m_timeTakenToReachRaceStart = (Common.SectionTemplatesManager.getTemplate(3).m_length - 56.4f) / 18.0f;
+        m_timeTakenToReachRaceStart = (Common.SectionTemplatesManager.getTemplate(3).m_length - Common.START_OFFSET) / Common.DEFAULT_RUN_SPEED;
 
         resetStartPoint();
-        m_pregameFlythrough.setLookAt(new Vector3(0.0f, m_playerCoursePosition.GridOffset.y, 56.4f));
+        m_pregameFlythrough.setLookAt(new Vector3(0.0f, m_playerCoursePosition.GridOffset.y, Common.START_OFFSET));
     }
 
 	/// <summary>
@@ -1326,8 +1325,7 @@ public class Game : MonoBehaviour
 		Vector3 spriteSize = (sprite.worldCorners[2]-sprite.worldCorners[0])/2.0f;
 		
 		Vector3 size = new Vector3(Screen.height*spriteSize.x, Screen.height*spriteSize.y, 0.0f);
-		Bounds bnds = new Bounds(pos, size);
-		return bnds;
+		return new Bounds(pos, size);
 		
 	}
 	
@@ -1343,7 +1341,7 @@ public class Game : MonoBehaviour
         }
         else
         {
-            TextAsset levelAsset = UnityEngine.Resources.Load<TextAsset>("levels/level_map");
+            TextAsset levelAsset = Resources.Load<TextAsset>("levels/level_map");
             StringReader reader = new StringReader(levelAsset.text);
             contents = reader.ReadToEnd();
         }
@@ -1462,7 +1460,7 @@ public class Game : MonoBehaviour
                     m_gameTime += Time.deltaTime;
                     if (m_timedLevel)
                     {
-                        int secs = (int)Mathf.FloorToInt(m_gameTime);
+                        int secs = Mathf.FloorToInt(m_gameTime);
                         // Clock format is minutes and zero-padded seconds, for example 125 s gives
                         // "2:05".
                         m_lblClock.text = Mathf.Floor(secs / 60).ToString("F0") + ":" + (secs % 60).ToString("F0").PadLeft(2, '0');
@@ -1513,7 +1511,7 @@ public class Game : MonoBehaviour
                         if (AudioManager.SFXOn)
                         {
                             // The reveal sound steps up with each star shown this tally (1, 2, 3).
-                            m_tallySFX.clip = UnityEngine.Resources.Load<AudioClip>("SoundFX/General/Star Awarded " + m_starRevealCount);
+                            m_tallySFX.clip = Resources.Load<AudioClip>("SoundFX/General/Star Awarded " + m_starRevealCount);
                             m_tallySFX.Play();
                         }
                         if (m_starReveals.Count > 0)
@@ -1549,9 +1547,9 @@ public class Game : MonoBehaviour
 
                             if (SavedGameState.BossTokens <= 0)
                             {
-                                UIButton btn2 = GameObject.Find("GameController/UI Root/RetryBossBattlePopup/pnlEnterBossBattlePopup/imgBackground/btnBossOK").GetComponent<UIButton>();
-                                btn2.enabled = false;
-                                btn2.SetState(UIButtonColor.State.Disabled, true);
+                                UIButton btnBossOK = GameObject.Find("GameController/UI Root/RetryBossBattlePopup/pnlEnterBossBattlePopup/imgBackground/btnBossOK").GetComponent<UIButton>();
+                                btnBossOK.enabled = false;
+                                btnBossOK.SetState(UIButtonColor.State.Disabled, true);
                             }
                         }
                         else
@@ -1644,14 +1642,14 @@ public class Game : MonoBehaviour
         {
             offset = -offset;
         }
-        m_desiredcharYSlot += offset;
-        if (m_desiredcharYSlot < 0)
+        m_desiredCharYSlot += offset;
+        if (m_desiredCharYSlot < 0)
         {
-            m_desiredcharYSlot = 0;
+            m_desiredCharYSlot = 0;
         }
-        if (m_desiredcharYSlot > 2)
+        if (m_desiredCharYSlot > 2)
         {
-            m_desiredcharYSlot = 2;
+            m_desiredCharYSlot = 2;
         }
     }
 
@@ -1965,7 +1963,7 @@ public class Game : MonoBehaviour
         // celebration, the countdown or a tutorial stop, then the boss phases. The boss counter
         // phase moves at 9, the attack phases keep 18, and anything else stops. The default is 18
         // units per second.
-        float newSpeed = 18.0f;
+        float newSpeed = Common.DEFAULT_RUN_SPEED;
         if (m_collisionRecoveryTimer > 0.0f)
         {
             newSpeed = COLLISION_SPEED;
@@ -1982,7 +1980,7 @@ public class Game : MonoBehaviour
         {
             if (m_bossBattle.CounterPhase || m_bossBattle.PrepareCounterPhase)
             {
-                newSpeed = 9.0f;
+                newSpeed = Common.BOSS_BACKSTROKE_SPEED;
             }
             else if (!m_bossBattle.PrepareAttackPhase && !m_bossBattle.BossAttackPhase)
             {
@@ -2014,7 +2012,7 @@ public class Game : MonoBehaviour
 
             if (AudioManager.SFXOn)
             {
-                m_PlayerSpeech.clip = UnityEngine.Resources.Load<AudioClip>("SoundFX/" + m_fairyTemplate.Name + "/" + m_fairyTemplate.Name + " Celebration");
+                m_PlayerSpeech.clip = Resources.Load<AudioClip>("SoundFX/" + m_fairyTemplate.Name + "/" + m_fairyTemplate.Name + " Celebration");
                 m_PlayerSpeech.Play();
             }
             
@@ -2158,7 +2156,7 @@ public class Game : MonoBehaviour
                 // current or a later section. Earlier sections are never searched.
                 if (currentTarget == null && i >= m_playerCoursePosition.CurrentSectionID)
                 {
-                    currentTarget = section.findTarget(m_playerCoursePosition.TotalProgress, m_desiredCharXSlot + m_desiredcharYSlot * 3);
+                    currentTarget = section.findTarget(m_playerCoursePosition.TotalProgress, m_desiredCharXSlot + m_desiredCharYSlot * 3);
                 }
             }
             else
@@ -2237,8 +2235,8 @@ public class Game : MonoBehaviour
 
         // Columns 0/1/2 map to -2.75/0/2.75. Rows 0/1/2 map to 4.5/2.25/0, so row 0 is the top.
         // These offsets must match the IO slot layout used by findTarget and setupSpell.
-        float newcharxpos = (m_desiredCharXSlot - 1) * 2.75f;
-        float newcharypos = (3 - m_desiredcharYSlot - 1) * 2.25f;
+        float newcharxpos = (m_desiredCharXSlot - 1) * Common.XSEPARATION;
+        float newcharypos = (3 - m_desiredCharYSlot - 1) * Common.YSEPARATION;
 
         if (m_postGame)
         {
@@ -2273,8 +2271,7 @@ public class Game : MonoBehaviour
             // the middle row at 2.25.
             rate = Time.deltaTime * 4.1f;
 
-            bool active = m_objCharacterRoot.activeSelf;
-            if (!active)
+            if (!m_objCharacterRoot.activeSelf)
             {
                 m_objCharacterRoot.SetActive(true);
                 resetAnimation();
@@ -2441,7 +2438,7 @@ public class Game : MonoBehaviour
 
                             if (AudioManager.SFXOn)
                             {
-                                m_PlayerSpeech.clip = UnityEngine.Resources.Load<AudioClip>("SoundFX/" + m_fairyTemplate.Name + "/" + m_fairyTemplate.Name + " Shield");
+                                m_PlayerSpeech.clip = Resources.Load<AudioClip>("SoundFX/" + m_fairyTemplate.Name + "/" + m_fairyTemplate.Name + " Shield");
                                 m_PlayerSpeech.Play();
                             }
 
@@ -2756,24 +2753,24 @@ public class Game : MonoBehaviour
         Common.SetLayerRecursively(obj, 8);
         obj.transform.parent = m_hudRoot.transform;
 
-        TweenPosition tp1 = obj.AddComponent<TweenPosition>();
+        TweenPosition tweenPos = obj.AddComponent<TweenPosition>();
         // The screen position is converted to UI coordinates centred on the screen, with y
         // flipped. The target is a 0..1 screen fraction, so (0.1, 0.09) on a 1024x768 screen lands
         // at (-409.6, 314.88).
-        tp1.from = new Vector3(pos.x-Screen.width/2, (Screen.height/2) - pos.y, 0);
-        tp1.to = new Vector3((targetPosition.x - 0.5f) * Screen.width, Screen.height * (0.5f - targetPosition.y), 0);
-        tp1.enabled = true;
-        tp1.style = UITweener.Style.Once;
-        tp1.duration = 0.2f;
+        tweenPos.from = new Vector3(pos.x-Screen.width/2, (Screen.height/2) - pos.y, 0);
+        tweenPos.to = new Vector3((targetPosition.x - 0.5f) * Screen.width, Screen.height * (0.5f - targetPosition.y), 0);
+        tweenPos.enabled = true;
+        tweenPos.style = UITweener.Style.Once;
+        tweenPos.duration = 0.2f;
         // The icon destroys itself when its 0.2 s move ends.
-        tp1.onFinished.Add(new EventDelegate(obj.AddComponent<SelfDestruct>(), "destroy"));
+        tweenPos.onFinished.Add(new EventDelegate(obj.AddComponent<SelfDestruct>(), "destroy"));
 
-        TweenScale tp2 = obj.AddComponent<TweenScale>();
-        tp2.from = Vector3.one * startScale * SCALE_FACTOR;
-        tp2.to = Vector3.one * endScale * SCALE_FACTOR;
-        tp2.enabled = true;
-        tp2.style = UITweener.Style.Once;
-        tp2.duration = 0.2f;
+        TweenScale tweenScale = obj.AddComponent<TweenScale>();
+        tweenScale.from = Vector3.one * startScale * SCALE_FACTOR;
+        tweenScale.to = Vector3.one * endScale * SCALE_FACTOR;
+        tweenScale.enabled = true;
+        tweenScale.style = UITweener.Style.Once;
+        tweenScale.duration = 0.2f;
 
         ParticleSystem[] allParticles = obj.GetComponentsInChildren<ParticleSystem>();
         for (int i = 0; i < allParticles.Length; i++)
@@ -2804,43 +2801,43 @@ public class Game : MonoBehaviour
         GameObject obj = (GameObject)Instantiate(consumedObject);
         obj.SetActive(true);
         Common.SetLayerRecursively(obj, 5);
-        GameObject lblGemNumber = (GameObject)Instantiate(m_lblNumberMaster);
-        lblGemNumber.transform.parent = m_hudRoot.transform;
-        lblGemNumber.transform.localScale = Vector3.one;
+        GameObject lblNumber = (GameObject)Instantiate(m_lblNumberMaster);
+        lblNumber.transform.parent = m_hudRoot.transform;
+        lblNumber.transform.localScale = Vector3.one;
 
-        lblGemNumber.GetComponent<UILabel>().text = number.ToString();
+        lblNumber.GetComponent<UILabel>().text = number.ToString();
 
-        obj.transform.parent = lblGemNumber.transform;
+        obj.transform.parent = lblNumber.transform;
         obj.transform.localPosition = offset;
 
 		obj.transform.localScale = obj.transform.localScale*0.5f*iconScale;
 
-        TweenPosition tp1 = lblGemNumber.AddComponent<TweenPosition>();
-        tp1.from = new Vector3(pos.x-Screen.width/2, (Screen.height/2) - pos.y, 0)-offset;
+        TweenPosition tweenPos = lblNumber.AddComponent<TweenPosition>();
+        tweenPos.from = new Vector3(pos.x-Screen.width/2, (Screen.height/2) - pos.y, 0)-offset;
         // The target is shifted 80 px left to make room for the icon offset on the label.
-        tp1.to = new Vector3((targetPosition.x - 0.5f) * Screen.width-80, Screen.height * (0.5f - targetPosition.y), 0);
-        tp1.enabled = true;
-        tp1.style = UITweener.Style.Once;
-        tp1.duration = fadeTime;
-        tp1.onFinished.Add(new EventDelegate(lblGemNumber.AddComponent<SelfDestruct>(), "destroy"));
+        tweenPos.to = new Vector3((targetPosition.x - 0.5f) * Screen.width-80, Screen.height * (0.5f - targetPosition.y), 0);
+        tweenPos.enabled = true;
+        tweenPos.style = UITweener.Style.Once;
+        tweenPos.duration = fadeTime;
+        tweenPos.onFinished.Add(new EventDelegate(lblNumber.AddComponent<SelfDestruct>(), "destroy"));
 
-        TweenScale tp2 = lblGemNumber.AddComponent<TweenScale>();
-        tp2.from = Vector3.one * startScale;
-        tp2.to = Vector3.one * endScale;
-        tp2.enabled = true;
-        tp2.style = UITweener.Style.Once;
-        tp2.duration = fadeTime;
-        tp2.ignoreTimeScale = false;
+        TweenScale tweenScale = lblNumber.AddComponent<TweenScale>();
+        tweenScale.from = Vector3.one * startScale;
+        tweenScale.to = Vector3.one * endScale;
+        tweenScale.enabled = true;
+        tweenScale.style = UITweener.Style.Once;
+        tweenScale.duration = fadeTime;
+        tweenScale.ignoreTimeScale = false;
 					
-		TweenAlpha tp3 = lblGemNumber.AddComponent<TweenAlpha>();
-        tp3.from = 1;
-        tp3.to = 0;
-        tp3.enabled = true;
+		TweenAlpha tweenAlpha = lblNumber.AddComponent<TweenAlpha>();
+        tweenAlpha.from = 1;
+        tweenAlpha.to = 0;
+        tweenAlpha.enabled = true;
 			// The curve keeps the fade slight for most of the second and then finishes quickly.
-			tp3.animationCurve = new AnimationCurve(new Keyframe(0.0f,0.0f), new Keyframe(0.8f,0.4f), new Keyframe(1,1));
-		tp3.style = UITweener.Style.Once;
-        tp3.duration = fadeTime;
-        tp3.ignoreTimeScale = false;
+			tweenAlpha.animationCurve = new AnimationCurve(new Keyframe(0.0f,0.0f), new Keyframe(0.8f,0.4f), new Keyframe(1,1));
+		tweenAlpha.style = UITweener.Style.Once;
+        tweenAlpha.duration = fadeTime;
+        tweenAlpha.ignoreTimeScale = false;
 
         // Copied pickups keep their model but have their particle effects turned off.
         ParticleSystem[] allParticles = obj.GetComponentsInChildren<ParticleSystem>();
@@ -2850,7 +2847,7 @@ public class Game : MonoBehaviour
                 allParticles[i].playOnAwake = false;
                 allParticles[i].renderer.enabled = false;
         }
-		lblGemNumber.GetComponent<FadeChildren>().setup();
+		lblNumber.GetComponent<FadeChildren>().setup();
 
     }
 
@@ -2898,7 +2895,7 @@ public class Game : MonoBehaviour
         {
             if (AudioManager.SFXOn)
             {
-                m_PlayerSpeech.clip = UnityEngine.Resources.Load<AudioClip>("SoundFX/" + m_fairyTemplate.Name + "/" + m_fairyTemplate.Name + " Injured");
+                m_PlayerSpeech.clip = Resources.Load<AudioClip>("SoundFX/" + m_fairyTemplate.Name + "/" + m_fairyTemplate.Name + " Injured");
 
 
                 m_PlayerSpeech.Play();
@@ -2929,7 +2926,7 @@ public class Game : MonoBehaviour
         {
             if (AudioManager.SFXOn)
             {
-                m_PlayerSpeech.clip = UnityEngine.Resources.Load<AudioClip>("SoundFX/" + m_fairyTemplate.Name + "/" + m_fairyTemplate.Name + " Death");
+                m_PlayerSpeech.clip = Resources.Load<AudioClip>("SoundFX/" + m_fairyTemplate.Name + "/" + m_fairyTemplate.Name + " Death");
                 m_PlayerSpeech.Play();
 
             }
@@ -2958,7 +2955,7 @@ public class Game : MonoBehaviour
     {
         // The spell aims at the centre of the player's cell, half a row above the character's grid
         // y. Row 1 gives 2.25*(3-1-0.5) = 3.375.
-        Vector3 targetPos = new Vector3((m_desiredCharXSlot - 1) * 2.75f, 2.25f*(3-m_desiredcharYSlot - 0.5f), 0);
+        Vector3 targetPos = new Vector3((m_desiredCharXSlot - 1) * Common.XSEPARATION, Common.YSEPARATION*(3-m_desiredCharYSlot - 0.5f), 0);
         // Travel distance is capped at 15, or shorter when the current target is nearer.
         float targetDistance=15.0f;
         if (m_currentTargetObject != null)
@@ -3095,7 +3092,6 @@ public class Game : MonoBehaviour
     /// </summary>
     private bool checkChallenge(int challengeNo)
     {
-        bool complete = false;
         switch (m_level.Challenges[challengeNo].Challenge_id)
         {
             case ChallengeTemplate.LevelChallenge.None:
@@ -3140,7 +3136,7 @@ public class Game : MonoBehaviour
                 return (m_usedSpells >= m_level.ChallengeParam[challengeNo]);
 
         }
-        return complete;
+        return false;
     }
 
 
@@ -3326,7 +3322,7 @@ public class Game : MonoBehaviour
             m_objShopPanel.SetActive(false);
             if (AudioManager.SFXOn)
             {
-                m_PlayerSFX.clip = UnityEngine.Resources.Load<AudioClip>("SoundFX/General/Revive");
+                m_PlayerSFX.clip = Resources.Load<AudioClip>("SoundFX/General/Revive");
                 m_PlayerSFX.Play();
             }
        }
