@@ -225,7 +225,7 @@ public class Boss
                 {
                     dropSpell(m_nextTargetSlot);
                     // Marks slots already used this volley so no two spells land in the same slot.
-                    bool[] slotWasPicked = new bool[9];
+                    bool[] slotWasPicked = new bool[Common.NUM_INTERACTIVE_SLOTS];
                     slotWasPicked[m_nextTargetSlot] = true;
                     m_animator.SetTrigger("Drop Spell");
 
@@ -242,7 +242,7 @@ public class Boss
                         int dropSlot;
                         do
                         {
-                            dropSlot = UnityEngine.Random.Range(0, 9);
+                            dropSlot = UnityEngine.Random.Range(0, Common.NUM_INTERACTIVE_SLOTS);
                         } while (slotWasPicked[dropSlot]);
                         dropSpell(dropSlot);
                         slotWasPicked[dropSlot] = true;
@@ -273,10 +273,10 @@ public class Boss
     {
         // Slots 0-8 form a 3x3 grid read row by row, so slot % 3 picks the column (-1, 0, 1) and
         // slot / 3 picks the row.
-        float x = 2.75f * (slot % 3 - 1);
+        float x = Common.XSEPARATION * (slot % 3 - 1);
         // Slot rows count down from the top: slot 0 gives x -2.75, y 5.625; slot 4 gives 0, 3.375;
         // slot 8 gives 2.75, 1.125. The spell always aims at z 5 on the character plane.
-        float y = 2.25f * (3 - slot / 3 - 0.5f);
+        float y = Common.YSEPARATION * (3 - slot / 3 - 0.5f);
         BossSpell spell = new BossSpell(
             m_game.ObjCharacterPlane,
             m_gameObject.transform.position,
@@ -297,12 +297,12 @@ public class Boss
         }
         else
         {
-            m_nextTargetSlot = UnityEngine.Random.Range(0, 9);
+            m_nextTargetSlot = UnityEngine.Random.Range(0, Common.NUM_INTERACTIVE_SLOTS);
         }
 
         // Only the column of the slot moves the boss sideways; it always hovers at height 7 above
         // whichever row it targets.
-        m_targetPosition = new Vector3(2.75f * (m_nextTargetSlot % 3 - 1), 7f, 0f);
+        m_targetPosition = new Vector3(Common.XSEPARATION * (m_nextTargetSlot % 3 - 1), 7f, 0f);
         m_currentActivity = BossActivity.Moving;
     }
 

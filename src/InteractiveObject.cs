@@ -69,8 +69,8 @@ public class InteractiveObject
 			
 			// Slots 0..8 form a 3x3 grid, row by row from the top. Slot 0 is at (-2.75, 4.5), slot
 			// 4 is at (0, 2.25) and slot 8 is at (2.75, 0).
-			float x = (float)((slot % 3)-1) * 2.75f;
-			float y = (float)(3-(slot/3 )-1) * 2.25f;
+			float x = ((slot % 3)-1) * Common.XSEPARATION;
+			float y = (3-(slot/3 )-1) * Common.YSEPARATION;
 			
 			m_rootObject.transform.localPosition = new Vector3(x,y, 0f);
 			
@@ -270,8 +270,8 @@ public class InteractiveObject
 		}
 
 		m_activeSlot = m_originalSlot;
-		float x = (float)((m_originalSlot % 3)-1) * 2.75f;
-		float y = (float)(3-(m_originalSlot/3 )-1) * 2.25f;
+		float x = ((m_originalSlot % 3)-1) * Common.XSEPARATION;
+		float y = (3-(m_originalSlot/3 )-1) * Common.YSEPARATION;
 		m_rootObject.transform.localPosition = new Vector3(x,y, 0f);
 		
 		m_fadingStart = 0f;
@@ -554,8 +554,8 @@ public class InteractiveObject
 		
 		m_startPoint = m_rootObject.transform.localPosition;
 		
-		float x = (float)((newSlot % 3)-1) * 2.75f;
-		float y = (float)(3-(newSlot/3 )-1) * 2.25f;
+		float x = ((newSlot % 3)-1) * Common.XSEPARATION;
+		float y = (3-(newSlot/3 )-1) * Common.YSEPARATION;
 		
 		m_endPoint = new Vector3(x, y, 0f);
 		

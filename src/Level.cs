@@ -271,7 +271,7 @@ public class Level
 
                     bool containsGem = false;
                     // Each slice is taken to have nine object slots.
-                    for (int l = 0; l < 9; l++)
+                    for (int l = 0; l < Common.NUM_INTERACTIVE_SLOTS; l++)
                     {
                         if (curSlice != null && curSlice.InteractiveObjects[l] != null && curSlice.InteractiveObjects[l].InteractiveObjectTemplate != null)
                         {

@@ -13,21 +13,21 @@ using System.Collections.Generic;
 public class Slice {
     GameObject m_sliceRoot;
     float m_trackOffset;
-    InteractiveObject[] m_interactiveObjects = new InteractiveObject[9];
+    InteractiveObject[] m_interactiveObjects = new InteractiveObject[Common.NUM_INTERACTIVE_SLOTS];
     /// <summary>
     /// Per-slot occupancy: 0 is free, 1 holds an object's own slot, and a negative value -i-1 marks
     /// a cell covered by the mask of the object in slot i.
     /// </summary>
-    int[] m_blockGrid = new int[9];
+    int[] m_blockGrid = new int[Common.NUM_INTERACTIVE_SLOTS];
     /// <summary>
     /// Scratch grid for move resolution; it is swapped with m_blockGrid when a set of moves is
     /// accepted, so the two arrays trade roles.
     /// </summary>
-    int[] m_testGrid = new int[9];
+    int[] m_testGrid = new int[Common.NUM_INTERACTIVE_SLOTS];
     /// <summary>
     /// Destination slot each object wants this frame, or -1 when it stays put.
     /// </summary>
-    int[] m_movingGrid = new int[9];
+    int[] m_movingGrid = new int[Common.NUM_INTERACTIVE_SLOTS];
 
     public Slice(int id, GameObject parent, Vector3 pos, float yAngle) {
         makeRoot(id, parent, pos, yAngle);
@@ -53,7 +53,7 @@ public class Slice {
         if (definition.ContainsKey("slots")) {
             JSONArray slotsArray = definition.GetArray("slots");
             // Assumes "slots" holds at least nine entries; a shorter array fails on the index.
-            for (int j = 0; j < 9; j++) {
+            for (int j = 0; j < Common.NUM_INTERACTIVE_SLOTS; j++) {
                 int iotNumber = (int)slotsArray[j].Number;
                 IOTemplate iot = Common.IOTemplatesManager.getTemplate(iotNumber);
                 // An empty ValidSlots list means the template may sit in any slot; otherwise a
@@ -102,7 +102,7 @@ public class Slice {
     public JSONValue getJSON() {
         JSONObject sliceJSON = new JSONObject();
         JSONArray ioArray = new JSONArray();
-        for (int i = 0; i < 9; i++) {
+        for (int i = 0; i < Common.NUM_INTERACTIVE_SLOTS; i++) {
             if (m_interactiveObjects[i] != null && m_interactiveObjects[i].InteractiveObjectTemplate != null) {
                 JSONObject ioJSON = new JSONObject();
                 ioJSON.Add("slot", i);
@@ -144,8 +144,8 @@ public class Slice {
                 int mask = newTemplate.MaskList[im];
                 // Mask entries index a 5×5 grid centred on the object, so mask 12 is offset (0,0)
                 // and mask 7 is offset (0,-1).
-                int xoffset = (mask % 5) - 2;
-                int yoffset = (mask / 5) - 2;
+                int xoffset = (mask % Common.NUM_MASK_SLOTS_ACROSS) - Common.MASK_OFFSET_X;
+                int yoffset = (mask / Common.NUM_MASK_SLOTS_ACROSS) - Common.MASK_OFFSET_Y;
                 int testx = xslot + xoffset;
                 int testy = yslot + yoffset;
                 // Mask cells falling outside the 3×3 grid are ignored rather than rejected.
@@ -183,18 +183,18 @@ public class Slice {
     /// own 1.
     /// </summary>
     void calculateBlockGrid(){
-        for (int i = 0; i < 9; i++) {
+        for (int i = 0; i < Common.NUM_INTERACTIVE_SLOTS; i++) {
             m_blockGrid[i] = 0;
         }
-        for (int i = 0; i < 9; i++) {
+        for (int i = 0; i < Common.NUM_INTERACTIVE_SLOTS; i++) {
             if (m_interactiveObjects[i] != null && m_interactiveObjects[i].InteractiveObjectTemplate != null) {
                 m_blockGrid[i] = 1;
                 int slotx = i % 3;
                 int sloty = i / 3;
                 for (int im = 0; im < m_interactiveObjects[i].InteractiveObjectTemplate.MaskList.Count; im++) {
                     int mask = m_interactiveObjects[i].InteractiveObjectTemplate.MaskList[im];
-                    int xoffset = (mask % 5) - 2;
-                    int yoffset = (mask / 5) - 2;
+                    int xoffset = (mask % Common.NUM_MASK_SLOTS_ACROSS) - Common.MASK_OFFSET_X;
+                    int yoffset = (mask / Common.NUM_MASK_SLOTS_ACROSS) - Common.MASK_OFFSET_Y;
                     int testx = slotx + xoffset;
                     int testy = sloty + yoffset;
                     if (testx >= 0 && testy >= 0 && testx < 3 && testy < 3) {
@@ -242,8 +242,8 @@ public class Slice {
     /// </summary>
     public void FlipHorizontally() {
         deleteChildren();
-        int[] flippedTemplateIds = new int[9];
-        IOPathTemplate[] iopts = new IOPathTemplate[9]; 
+        int[] flippedTemplateIds = new int[Common.NUM_INTERACTIVE_SLOTS];
+        IOPathTemplate[] iopts = new IOPathTemplate[Common.NUM_INTERACTIVE_SLOTS]; 
         for (int slotY = 0; slotY < 3; slotY++) {
             for (int slotX = 0; slotX < 3; slotX++) {
                 int newSlotX = 3 - (slotX + 1);
@@ -258,7 +258,7 @@ public class Slice {
                 iopts[newSlotX + slotY * 3] = iopt;
             }
         }
-        for (int i = 0; i < 9; i++) {
+        for (int i = 0; i < Common.NUM_INTERACTIVE_SLOTS; i++) {
             m_interactiveObjects[i] = new InteractiveObject(m_sliceRoot, Common.IOTemplatesManager.getTemplate(flippedTemplateIds[i]), iopts[i], i, null);
         }
         calculateBlockGrid();
