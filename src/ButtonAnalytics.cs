@@ -23,7 +23,7 @@ public class ButtonAnalytics : MonoBehaviour
 	{
 		int value = 0;
 		// Sends 1 only when this click comes from a toggle that is now on; a plain button sends 0.
-		if(UIToggle.current && UIToggle.current.value == true)
+		if(UIToggle.current && UIToggle.current.value)
 		{
 			value = 1;
 		}

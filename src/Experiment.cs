@@ -93,7 +93,7 @@ public static class Experiment
 			
 
 			// Random.Range with int bounds excludes the max, so the result is 0 or 1.
-			group = UnityEngine.Random.Range(0, groupCount);
+			group = Random.Range(0, groupCount);
 
 			
 

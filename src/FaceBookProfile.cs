@@ -105,7 +105,7 @@ public class FaceBookProfile
 		HttpWebRequest reqPicture = (HttpWebRequest)WebRequest.Create(m_pictureURL);
 		// The response arrives off the main thread; the callback only fills a byte array and a
 		// flag, and the texture is built later in updateDownload.
-		IAsyncResult r = (IAsyncResult)reqPicture.BeginGetResponse(new AsyncCallback(FinishWebRequest), reqPicture);
+		reqPicture.BeginGetResponse(new AsyncCallback(FinishWebRequest), reqPicture);
 	}
 	
 	void FinishWebRequest(IAsyncResult result) 

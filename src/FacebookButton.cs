@@ -49,8 +49,7 @@ public class FacebookButton: MonoBehaviour
 				
 				if (lblText != null)
 				{
-					int rewardAmount = Common.FACEBOOK_REWARD;
-					lblText.text = string.Format(text, rewardAmount);
+					lblText.text = string.Format(text, Common.FACEBOOK_REWARD);
 				}
 				
 				if (lblTitle != null)

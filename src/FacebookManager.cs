@@ -236,9 +236,9 @@ public class FacebookManager : MonoBehaviour {
 				Boomlagoon.JSON.JSONArray friendData = friends.GetArray("data");
 				for(int i = 0; i < friendData.Length; i++)
 				{
-					FaceBookProfile tempProfile = new FaceBookProfile(friendData[i].Obj);
-					m_profiles.Add(tempProfile);
-					m_outstandingPhotos.Add(tempProfile);
+					FaceBookProfile friendProfile = new FaceBookProfile(friendData[i].Obj);
+					m_profiles.Add(friendProfile);
+					m_outstandingPhotos.Add(friendProfile);
 				}
 				numFriends = friendData.Length;
 			}

@@ -7,7 +7,7 @@ public class MenuAvatarSelecter : UnityEngine.MonoBehaviour
     public float AvatarAdjustY = -0.5f;
     private int          SelectedIndex;
     public FairyCashPurchase FairyCashPurchaseButton;
-    public System.Action<bool, WinxFairy> SelectedAvatarEvent;
+    public Action<bool, WinxFairy> SelectedAvatarEvent;
     private FairyTemplateManager fairyTemplates;
 
     public MainMenuAvatar SelectedAvatar {
@@ -21,10 +21,10 @@ public class MenuAvatarSelecter : UnityEngine.MonoBehaviour
         fairyTemplates = new FairyTemplateManager();
         foreach (MainMenuAvatar mma in AvailableAvatars)
         {
-            FairyTemplate checker = fairyTemplates.getTemplate(mma.WhoAmI);
-            if (checker != null)
+            FairyTemplate fairyTemplate = fairyTemplates.getTemplate(mma.WhoAmI);
+            if (fairyTemplate != null)
             {
-                UnityEngine.GameObject fairyPrefab = checker.Prefab;
+                UnityEngine.GameObject fairyPrefab = fairyTemplate.Prefab;
                 UnityEngine.GameObject currentFairy = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(fairyPrefab);
                 UnityEngine.Transform fairyTrans = currentFairy.transform;
                 fairyTrans.parent = mma.gameObject.transform;

@@ -14,8 +14,8 @@ public class MoreGamesButton : MonoBehaviour
 				url = iTunesURL;
 		#elif UNITY_ANDROID
 				{
-					    AndroidJavaClass VersionControl = new AndroidJavaClass("android.os.Build");
-					    if(VersionControl.GetStatic<string>("MANUFACTURER") == "Amazon")
+					    AndroidJavaClass build = new AndroidJavaClass("android.os.Build");
+					    if(build.GetStatic<string>("MANUFACTURER") == "Amazon")
 							url = KindleURL;
 						else
 							url = PlayURL;

@@ -12,12 +12,12 @@ public static class SavedGameState
 
 	static GameState state;
 	static bool loadedLocally; // have we tried reading the local data yet?
-	public static System.Action<int> BossTokensChanged;
-	public static System.Action<bool> QualityChanged;
+	public static Action<int> BossTokensChanged;
+	public static Action<bool> QualityChanged;
 	public static System.Action UnlockedFullVersion;
-	public static System.Action SavedChanges;
+	public static Action SavedChanges;
 	
-	public static System.Action<int> BalanceChanged = null;
+	public static Action<int> BalanceChanged = null;
 
 	public static WinxFairy LastSelectedFairy
 	{

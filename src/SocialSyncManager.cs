@@ -68,11 +68,11 @@ public class SocialSyncManager : MonoBehaviour
 		if (current >= 100)
 			return current;
 			
-		float right = SavedGameState.AddToAchievement(achievement, increment, target);
-		if (right >= 100)
+		float progress = SavedGameState.AddToAchievement(achievement, increment, target);
+		if (progress >= 100)
 			ReportAchievement(achievement.ToString());
 
-		return right;
+		return progress;
 	}
 	
 	// Returns success
@@ -108,7 +108,7 @@ public class SocialSyncManager : MonoBehaviour
 		string platformId = PlatformIdFromAchievement(achievementId);
 
 		Common.logDebug("Reporting achievement " + achievementId);
-		Social.ReportProgress(platformId, (double)100, OnReportedProgress);
+		Social.ReportProgress(platformId, 100, OnReportedProgress);
 	}
 
 	void OnGotAchievements (IAchievement [ ] achievements)

@@ -25,7 +25,7 @@ public class VideoAdManager : MonoBehaviour
 
 	private static bool OverideAdsForLanguage = false;
 
-	float m_testStartSize;
+	float m_startFontSize;
 
 	void Awake()
 	{
@@ -33,32 +33,32 @@ public class VideoAdManager : MonoBehaviour
 
 		SetUpAdColony (); 
 
-		GameObject obj = Common.Find(gameObject, "PopupDescription", true);
+		GameObject descriptionObj = Common.Find(gameObject, "PopupDescription", true);
 		m_PopupRewardMessage = Common.Find(this.gameObject, "GeneralPopup", true);
 
-		if(obj != null)
+		if(descriptionObj != null)
 		{
-			m_txtPopupDescription = obj.GetComponent<UILabel>();
+			m_txtPopupDescription = descriptionObj.GetComponent<UILabel>();
 
-			m_txtPopupDescriptionWrap = obj.GetComponent<DelayedTextWrapper>();
+			m_txtPopupDescriptionWrap = descriptionObj.GetComponent<DelayedTextWrapper>();
 
-			m_testStartSize = m_txtPopupDescription.fontSize;
+			m_startFontSize = m_txtPopupDescription.fontSize;
 			if(m_PopupRewardMessage != null)
 			{
 				UISprite popupWidget = m_PopupRewardMessage.GetComponent<UISprite>();
 
 				if(popupWidget != null)
 				{
-					float tempScaleX = Screen.height / 600f;
+					float screenScale = Screen.height / 600f;
 					Common.logDebug("popupWidget.GetAtlasSprite().height:" + popupWidget.GetAtlasSprite().height);
 					Common.logDebug("popupWidget.height:" + popupWidget.height);
-					int nTestsize = Mathf.FloorToInt(m_testStartSize * tempScaleX);
+					int scaledFontSize = Mathf.FloorToInt(m_startFontSize * screenScale);
 
-					if (tempScaleX < 1f) {
+					if (screenScale < 1f) {
 						m_txtPopupDescription.effectStyle = UILabel.Effect.None;
 					}
 
-					m_txtPopupDescription.fontSize = nTestsize;
+					m_txtPopupDescription.fontSize = scaledFontSize;
                 }
 			}
 		}

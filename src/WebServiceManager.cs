@@ -15,7 +15,7 @@ public class WebServiceManager : MonoBehaviour {
 
 	public string ServerUrl = "https://multi.example";
 
-	public System.Action GotSettingsEvent;
+	public Action GotSettingsEvent;
 
 	public Action<CouponValue> CouponCodeEvent;
 
@@ -211,14 +211,14 @@ public class WebServiceManager : MonoBehaviour {
 			break;
 
 		case RequestStatus.STATUS_OK:
-			JSONObject obj = couponRequest.Result;
-			if (obj.ContainsKey("cheat")) {
+			JSONObject reply = couponRequest.Result;
+			if (reply.ContainsKey("cheat")) {
 				result.Type = CouponType.CHEAT;
-				result.CheatCode = obj.GetString("cheat");
+				result.CheatCode = reply.GetString("cheat");
 			}
-			else if (obj.ContainsKey("gems")) {
+			else if (reply.ContainsKey("gems")) {
 				result.Type = CouponType.GEMS;
-				result.Value = (int)obj.GetNumber("gems");
+				result.Value = (int)reply.GetNumber("gems");
 			}
 			break;
 
@@ -253,7 +253,7 @@ public class WebServiceManager : MonoBehaviour {
 
 		// The stored format is codes joined by commas. Every stored code is treated as already
 		// used; empty entries are no codes.
-		foreach (string code in pref.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries)) {
+		foreach (string code in pref.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)) {
 			CouponValue value = new CouponValue(code);
 			value.Type = CouponType.ALREADY_USED;
 			couponCache[code] = value;
