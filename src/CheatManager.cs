@@ -38,9 +38,7 @@ public static class CheatManager
 	
 	public static Cheat ToCheat(string cheatcode) 
 	{
-		Cheat r = ParseEnum<Cheat>.From(cheatcode);
-		
-		return r;
+		return ParseEnum<Cheat>.From(cheatcode);
 	}
 	
 	private static Dictionary<Cheat, bool>	cheats;

@@ -13,7 +13,6 @@ public class QualityButton : MonoBehaviour
 	
 	public void OnToggle()
 	{
-		bool val = this.gameObject.GetComponent<UIToggle>().value;
-		SavedGameState.HighQuality = val;
+		SavedGameState.HighQuality = this.gameObject.GetComponent<UIToggle>().value;
     }
 }

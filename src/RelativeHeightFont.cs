@@ -12,7 +12,7 @@ public class RelativeHeightFont : MonoBehaviour {
     
     void OnLocalize()
     {
-        UILabel textLabel = this.gameObject.GetComponent<UILabel>() as UILabel;
+        UILabel textLabel = this.gameObject.GetComponent<UILabel>();
         if (textLabel != null)
         {
             textLabel.fontSize = CalculatedFontSize;
